@@ -1,0 +1,7 @@
+/// <summary>
+/// Which resource a card's cost is paid from.
+/// </summary>
+public enum CardCostType {
+    Mana,
+    Corruption,
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// The two choices offered for corruption.
+/// </summary>
+public enum CorruptionChoice {
+    Purify,
+    Absorb
+}

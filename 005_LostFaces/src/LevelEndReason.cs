@@ -1,0 +1,8 @@
+/// <summary>
+/// CorruptionMaxed ends a level without either side dying.
+/// </summary>
+public enum LevelEndReason {
+    HeroDied,
+    EnemyDied,
+    CorruptionMaxed
+}

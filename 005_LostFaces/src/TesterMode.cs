@@ -1,0 +1,7 @@
+/// <summary>
+/// Progression is the default (0).
+/// </summary>
+public enum TesterMode {
+    Progression,
+    FreeTesting
+}
