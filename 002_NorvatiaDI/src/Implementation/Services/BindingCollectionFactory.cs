@@ -1,8 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Norvatia.DI.Binding;
-using Norvatia.DI.Implementation.Extensions;
+using Norvatia.DI.Extensions;
 using Norvatia.DI.Implementation.Graph;
 using Norvatia.DI.Implementation.Models;
 using Norvatia.DI.Implementation.Utility;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Norvatia.DI.Implementation.Extensions;
 using Norvatia.DI.Implementation.Graph;
 using Norvatia.DI.Implementation.Models;
 using Norvatia.Logging;

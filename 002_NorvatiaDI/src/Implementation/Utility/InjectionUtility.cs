@@ -61,7 +61,7 @@ namespace Norvatia.DI.Implementation.Utility
             InjectExplicitly(instance, dependencyContainer);
         }
 
-        public static UniTask InjectAsync(object instance, IDependencyContainer dependencyContainer)
+        public static UniTask InjectAsync(this object instance, IDependencyContainer dependencyContainer)
         {
             // Skips the async check since this path also runs the async methods afterwards.
             InjectSync(instance, dependencyContainer, false);
