@@ -1,7 +1,6 @@
 using Analytics;
 using Cysharp.Threading.Tasks;
 using Firebase.Analytics;
-using Logging;
 using System.Linq;
 
 namespace Norvatia.Analytics.Firebase

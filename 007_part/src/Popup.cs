@@ -89,7 +89,7 @@ public class Popup : MonoBehaviour
                 break;
             case OpeningType.BottomSlide:
                 scaledRoot.DOAnchorPosY(0, AppearingDuration)
-                    .From(scaledRoot.position + new Vector3(scaledRoot.rect.height * SideFactor, 0))
+                    .From(scaledRoot.position + new Vector3(0, scaledRoot.rect.height * SideFactor))
                     .SetUpdate(true);
                 break;
             case OpeningType.Pop:

@@ -6,7 +6,7 @@ namespace Norvatia.DI.Implementation.Services
     /// <summary>
     /// Owns the GameObjects it creates and destroys them on dispose.
     /// </summary>
-    internal class MonoContainer : IMonoContainer
+    internal class MonoContainer : IMonoContainer, System.IDisposable
     {
         private readonly Transform _transform;
         private readonly List<GameObject> _containers = new();
