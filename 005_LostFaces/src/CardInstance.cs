@@ -7,6 +7,7 @@ using UnityEngine;
 /// <summary>
 /// Base runtime card wrapper.
 /// </summary>
+[Newtonsoft.Json.JsonConverter(typeof(CardInstanceConverter))]
 public class CardInstance
 {
     /// <summary>

@@ -1,8 +1,6 @@
 using System;
 using UnityEngine;
 
-public enum CompareOp { Equal, NotEqual, Less, LessOrEqual, Greater, GreaterOrEqual }
-
 [Serializable]
 public sealed class CompareIntCondition : IAbilityCondition
 {

@@ -51,7 +51,7 @@ public sealed class ScheduledCommandService {
     /// <summary>Fires once per entry that is abandoned without landing (target died in flight, or <see cref="Clear"/> wiped pending entries).</summary>
     public R3.Observable<Entry> OnCancelled => _onCancelled;
 
-    public void Schedule(IGameCommand command, float delaySeconds, CardInstance target) {
+    public void Schedule(IGameCommand command, float delaySeconds, CardInstance target = null) {
         // Per-entry stagger: each entry within the current frame's burst gets
         // extra flight time proportional to its burst index. Projectile 0
         // lands at base time, projectile 1 one stagger later, projectile 2

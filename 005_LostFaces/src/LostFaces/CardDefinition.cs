@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using LostFaces.Localizers;
 using UnityEngine;
 
 namespace LostFaces

@@ -1,4 +1,3 @@
-using LostFaces.Events;
 using UnityEngine;
 
 namespace LostFaces

@@ -1,7 +1,4 @@
 using System.Linq;
-using LostFaces.Delegates;
-using LostFaces.Events;
-using LostFaces.Factories;
 using LostFaces.Utilities;
 using UnityEngine;
 

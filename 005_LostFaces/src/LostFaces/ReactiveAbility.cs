@@ -1,5 +1,3 @@
-using LostFaces.Events;
-using LostFaces.Factories;
 using UnityEngine;
 
 namespace LostFaces

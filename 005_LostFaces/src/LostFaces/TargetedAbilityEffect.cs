@@ -1,6 +1,3 @@
-using LostFaces.Events;
-using LostFaces.Factories;
-using LostFaces.MechDamageables;
 using LostFaces.Utilities;
 using UnityEngine;
 

@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using LostFaces.Domain.Abilities;
-using LostFaces.Domain.Cards;
-using LostFaces.Domain.Commands;
-using LostFaces.Domain.Levels;
 using Norvatia.DI;
 using R3;
 
@@ -201,7 +197,7 @@ public sealed class LevelService
         if (card?.Definition?.Abilities == null)
             return false;
         return card.Definition.Abilities.Any(a =>
-            a is SelfAbility s && s.Trigger == SelfTrigger.OnPlay &&
+            a is SelfAbility s && s.Trigger == SelfTrigger.OnPlayed &&
             a.Effect is TargetedAbilityEffect t && t.TargetPool is ColumnPool);
     }
 
@@ -216,7 +212,7 @@ public sealed class LevelService
         if (card?.Definition?.Abilities == null)
             return Enumerable.Empty<AbilityDefinition>();
         return card.Definition.Abilities.Where(a =>
-            a is SelfAbility s && s.Trigger == SelfTrigger.OnPlay &&
+            a is SelfAbility s && s.Trigger == SelfTrigger.OnPlayed &&
             a.Effect is TargetedAbilityEffect t && t.TargetPicker is { RequiresPlayerInput: true });
     }
 

@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
 using Newtonsoft.Json;
-using LostFaces.Domain.Cards;
-using LostFaces.Domain.Levels;
 using Norvatia.DI;
 using UnityEngine;
 
@@ -182,7 +180,7 @@ public class LevelState
     [JsonIgnore]
     public IReadOnlyList<CardInstance> Board => _board;
 
-    [JsonProperty("WinConditionState")] private WinConditionState _winConditionState;
+    [JsonProperty("WinConditionState", TypeNameHandling = TypeNameHandling.Auto)] private WinConditionState _winConditionState;
 
     [JsonIgnore]
     public WinConditionState WinConditionState => _winConditionState;
@@ -231,6 +229,8 @@ public class LevelState
     [OnDeserialized]
     private void OnDeserialized(StreamingContext context)
     {
+        // The loaded level may have other columns than the one played before.
+        _allyGrid = _enemyGrid = null;
         if (!string.IsNullOrEmpty(EnemyId))
             EnsureEnemyCard();
     }

@@ -1,4 +1,3 @@
-using LostFaces.Domain.Levels;
 using Norvatia.DI;
 
 namespace LostFaces.Domain;

@@ -1,0 +1,3 @@
+global using LostFaces;
+global using LostFaces.Domain;
+global using LostFaces.Utilities;
