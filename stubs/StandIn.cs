@@ -16,6 +16,7 @@ namespace StandIn
     {
         private static double _scaled, _unscaled;
         private static int _resets;
+        private static string _ownPath;
         private static StandInFrameProvider _frames = new();
         private static StandInTimeProvider _clock = new();
         internal static FrameContext Context = new();
@@ -24,7 +25,7 @@ namespace StandIn
         public static float FrameTime { get; set; } = 1f / 60f;
         public static string ResourcesPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "Resources");
         public static NetworkReachability InternetReachability { get; set; }
-        public static string PersistentDataPath { get; set; }
+        public static string PersistentDataPath { get; set; } // a fresh folder under the temp dir at each Reset
 
         public static event Action BeforeFrame;
         public static event Action<float, float> TweenPhase;
@@ -44,7 +45,8 @@ namespace StandIn
             Time.timeScale = 1;
             UnityEngine.Random.InitState(1);
             InternetReachability = NetworkReachability.NotReachable;
-            PersistentDataPath = Path.Combine(Path.GetTempPath(), $"standin-{Environment.ProcessId}-{++_resets}");
+            if (_ownPath != null && Directory.Exists(_ownPath)) Directory.Delete(_ownPath, true);
+            PersistentDataPath = _ownPath = Path.Combine(Path.GetTempPath(), $"standin-{Environment.ProcessId}-{++_resets}");
             Directory.CreateDirectory(PersistentDataPath);
             Context = new FrameContext();
             MainThreadId = Thread.CurrentThread.ManagedThreadId;

@@ -122,7 +122,6 @@ namespace UnityEngine
                 }
                 return new Vector3(Wrap(ex * Mathf.Rad2Deg), Wrap(ey * Mathf.Rad2Deg), Wrap(ez * Mathf.Rad2Deg));
             }
-            set => this = Euler(value);
         }
         private static float Wrap(float a) { a %= 360f; if (a < 0) a += 360f; return a > 359.9995f ? 0 : a; }
 

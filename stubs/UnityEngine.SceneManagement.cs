@@ -21,7 +21,6 @@ namespace UnityEngine.SceneManagement
         internal readonly SceneData _data;
         internal Scene(SceneData data) { _data = data; }
         public string name => _data?.Name;
-        public int handle => _data?.Handle ?? 0;
         public bool IsValid() => _data is { Loaded: true };
         public GameObject[] GetRootGameObjects()
         {
@@ -32,7 +31,7 @@ namespace UnityEngine.SceneManagement
         public static bool operator !=(Scene a, Scene b) => a._data != b._data;
         public bool Equals(Scene o) => _data == o._data;
         public override bool Equals(object o) => o is Scene s && Equals(s);
-        public override int GetHashCode() => handle;
+        public override int GetHashCode() => _data?.Handle ?? 0;
     }
 
     public static class SceneManager

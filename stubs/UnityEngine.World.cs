@@ -351,11 +351,11 @@ namespace UnityEngine
     // Blank placeholders for a host-made scene object or prefab. A Component field gets a child object holding that
     // component (a field named *prefab* gets a detached prefab asset instead, since prefabs are not in the scene);
     // a GameObject field an empty child; a ScriptableObject field a blank instance; an art field a blank asset.
-    // Placeholders are filled in turn, but only 3 levels deep and never with a type already being filled above
+    // Placeholders are filled in turn, but only 4 levels deep and never with a type already being filled above
     // them, so mutually referring views do not recurse without end.
     internal static class Placeholders
     {
-        private const int MaxDepth = 3;
+        private const int MaxDepth = 4;
 
         internal static void Fill(object target, GameObject owner, int depth, List<Type> chain)
         {

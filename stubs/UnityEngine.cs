@@ -128,7 +128,8 @@ namespace UnityEngine
         {
             if (_transform is RectTransform) return;
             var old = _transform;
-            var rt = new RectTransform { _go = this, _parent = old._parent, _children = old._children, _localPosition = old._localPosition, _localRotation = old._localRotation, _localScale = old._localScale };
+            var rt = new RectTransform { _go = this, _parent = old._parent, _children = old._children, _localRotation = old._localRotation, _localScale = old._localScale };
+            rt.localPosition = old._localPosition;
             if (old._parent is not null) old._parent._children[old._parent._children.IndexOf(old)] = rt;
             foreach (var c in rt._children) c._parent = rt;
             _components[_components.IndexOf(old)] = rt;
@@ -414,8 +415,6 @@ namespace UnityEngine
     {
         private Action<AsyncOperation> _completed;
         public bool isDone { get; private set; }
-        public float progress => isDone ? 1f : 0f;
-        public bool allowSceneActivation { get; set; } = true;
         public event Action<AsyncOperation> completed
         {
             add { if (isDone) value(this); else _completed += value; }
@@ -431,7 +430,7 @@ namespace UnityEngine
     public sealed class TooltipAttribute : PropertyAttribute { public readonly string tooltip; public TooltipAttribute(string tooltip) { this.tooltip = tooltip; } }
     public sealed class RangeAttribute : PropertyAttribute { public readonly float min, max; public RangeAttribute(float min, float max) { this.min = min; this.max = max; } }
     public sealed class MinAttribute : PropertyAttribute { public readonly float min; public MinAttribute(float min) { this.min = min; } }
-    public sealed class TextAreaAttribute : PropertyAttribute { public TextAreaAttribute() { } public TextAreaAttribute(int minLines, int maxLines) { } }
+    public sealed class TextAreaAttribute : PropertyAttribute { }
     [AttributeUsage(AttributeTargets.Class)] public sealed class CreateAssetMenuAttribute : Attribute { public string menuName { get; set; } }
     [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)] public sealed class ContextMenu : Attribute { public ContextMenu(string itemName) { } }
     [AttributeUsage(AttributeTargets.Class)] public class DefaultExecutionOrder : Attribute { public int order { get; } public DefaultExecutionOrder(int order) { this.order = order; } }

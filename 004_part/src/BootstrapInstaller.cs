@@ -3,7 +3,6 @@ using LostFaces.Application;
 using LostFaces.Domain;
 using LostFaces.Infrastructure;
 using LostFaces.Presentation;
-using LostFaces.Presentation.Profiles;
 using Norvatia.DI;
 using Norvatia.DI.Installers;
 using UnityEngine;

@@ -60,7 +60,7 @@ public sealed class CardFaceView : MonoBehaviour
         frameRenderer.color = SchoolFrameColor(card.Definition.School);
         RefreshRarity(card.Definition.Rarity);
         // Health is only shown for heroes; SetHealthVisible can override this afterwards.
-        healthHolder.SetActive(card.Definition.Type == CardType.Hero);
+        healthHolder.SetActive(card.IsHero());
         SetCostVisible(!card.IsEnemySide());
         Refresh(card);
     }
@@ -200,8 +200,8 @@ public sealed class CardFaceView : MonoBehaviour
 
     private Color StateColor(CardStatState state) => state switch
     {
-        CardStatState.Damaged => damageColor,
-        CardStatState.Buffed => buffColor,
+        CardStatState.Negative => damageColor,
+        CardStatState.Positive => buffColor,
         _ => Color.white
     };
 }

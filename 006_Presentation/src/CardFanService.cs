@@ -28,7 +28,7 @@ public class CardFanService
                                           + Vector3.back * ((i + 1) * CardZStep);
             cardView.transform.rotation = Quaternion.identity;
             cardView.transform.localScale = Vector3.one * scale;
-            cardView.SetZone(Zone.Mulligan);
+            cardView.SetZone(Zone.None);
             cardView.SetBaseSorting(sortingLayer, baseSortingOrder + i);
             // Staggers appearance by the same step, so card i starts i times 0.05 later.
             cardView.AppearAnimation(i * CardZStep, 0.25f);

@@ -34,7 +34,7 @@ public class CardTooltipPanel : MonoBehaviour
         rareRarityText.SetActive(rarity == RarityTier.Rare);
         legendaryRarityText.SetActive(rarity == RarityTier.Legendary);
         beastTag.SetActive(isBeast);
-        tagsRoot.SetActive(rarity != RarityTier.Token || isBeast);
+        tagsRoot.SetActive(rarity != RarityTier.None || isBeast);
         
         // Text layout must be current before preferred sizes are read in Resize.
         Canvas.ForceUpdateCanvases();

@@ -54,7 +54,7 @@ public class CardTooltipView : MonoBehaviour
         {
             Zone.Hand => verticalOffsetForHandCards,
             Zone.Board => verticalOffsetForBoardCards,
-            Zone.Inspect => verticalOffsetForPopupCards,
+            Zone.None => verticalOffsetForPopupCards,
             _ => verticalOffsetForHandCards
         };
         worldSpaceTooltip.gameObject.SetActive(true);

@@ -506,7 +506,7 @@ public class CardView : MonoBehaviour
         ResetView();
         CardInstance   = card;
         // Only enemy land cards cannot be dragged; every other card can.
-        IsDraggable    = !card.IsEnemySide() || card.Definition.Type != CardType.Land;
+        IsDraggable    = !card.IsEnemySide() || card.Definition.Type != CardType.Character;
         
         cardFace.Bind(card);
         movementEffects.Bind(card);
@@ -527,12 +527,12 @@ public class CardView : MonoBehaviour
     public void SetZone(Zone z)
     {
         CurrentZone = z;
-        // Zone.Other disables dragging, hides the cost and makes the colliders solid; other zones
+        // Zone.Collection disables dragging, hides the cost and makes the colliders solid; other zones
         // leave IsDraggable as it was.
-        if (z == Zone.Other) IsDraggable = false;
+        if (z == Zone.Collection) IsDraggable = false;
 
-        cardFace.SetCostVisible(!(z == Zone.Other));
-        SetColliderTrigger(!(z == Zone.Other));
+        cardFace.SetCostVisible(!(z == Zone.Collection));
+        SetColliderTrigger(!(z == Zone.Collection));
         
         // Spectral cards look spectral only in hand, and the card with id "spectral_image" never
         // does.
@@ -610,7 +610,7 @@ public class CardView : MonoBehaviour
     {
         // Land cards use the board drop glow and all other cards the regular one; both are cleared
         // first so only one can ever be shown.
-        GameObject glow = CardInstance != null && CardInstance.Definition.Type == CardType.Land
+        GameObject glow = CardInstance != null && CardInstance.Definition.Type == CardType.Character
             ? dropableBoardGlowEffect
             : dropableGlowEffect;
 
@@ -731,7 +731,7 @@ public class CardView : MonoBehaviour
 
         // Blood-cost cards use the corrupted spectral material and sparks, and all others the
         // regular ones.
-        bool corrupted = CardInstance != null && CardInstance.Definition.CostType == CardCostType.Blood;
+        bool corrupted = CardInstance != null && CardInstance.Definition.CostType == CardCostType.Corruption;
         ConvertToSpectral(corrupted);
 
         ParticleSystem sparks = corrupted ? corruptionDisappearSparks : spellDisappearSparks;
@@ -786,7 +786,7 @@ public class CardView : MonoBehaviour
     {
         // The render is requested only when the face reports it animated something.
         if (!cardFace.AnimateStat(stat, newValue, state)) return;
-        if (stat == CardStat.MaxHealth) RefreshToken();
+        if (stat == CardStat.Health) RefreshToken();
         _renderer.RequestRender(0.25f);
     }
 

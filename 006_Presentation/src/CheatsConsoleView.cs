@@ -156,10 +156,9 @@ public class CheatsConsoleView : MonoBehaviour
         _commandExecutor.EnqueueCommand(new CardAddToHandCommand(
             playerCard,
             definition,
-            count: 1,
-            state: null,
-            insertPosition: HandInsertPosition.Right,
-            targetIndex: -1));
+            copies: 1,
+            copyStateFrom: null,
+            insertPosition: HandInsertPosition.End));
     }
 
     private void EnsureStyles()

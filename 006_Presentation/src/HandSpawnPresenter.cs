@@ -70,7 +70,7 @@ public sealed class HandSpawnPresenter: System.IDisposable
                 view.transform.SetParent(null, false);
                 view.transform.position = center + (Vector3.right * (startOffset + i * 2f));
                 view.transform.localScale = Vector3.one * 1.3f;
-                view.SetZone(Zone.Library);
+                view.SetZone(Zone.None);
                 // Each card sorts one above the previous, so later cards draw on top during the
                 // flourish.
                 view.SetBaseSorting("Hud", order: 1 + i);

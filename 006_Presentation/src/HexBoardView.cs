@@ -240,7 +240,7 @@ public sealed class HexBoardView : MonoBehaviour
         view.ResetHandFanRotation();
         view.UpdatePlayableGlow(false);
         view.UpdateDropableGlow(false);
-        view.SetZone(Zone.Battlefield);
+        view.SetZone(Zone.Board);
         view.SetColliderTrigger(false);
         view.SetDragGhost(false);
         view.SetBoardToken(true);
@@ -288,7 +288,7 @@ public sealed class HexBoardView : MonoBehaviour
             // Rows nearer the top of the grid get lower orders, so lower cards draw over the ones
             // behind them. With Height 4, row 0 gets +3 and row 3 gets +0.
             view.SetBaseSorting(sortingLayer, baseSortingOrder + SortingFor(card.State.BoardHex, grid));
-            view.SetZone(Zone.Battlefield);
+            view.SetZone(Zone.Board);
         }
     }
 

@@ -34,7 +34,7 @@ public sealed class LevelHudPresenter : System.IDisposable
     {
         _corruptionMeter.Render(true, _levelState.Corruption01, _levelState.MaxCorruption);
 
-        // While the enemy is paused, bone cards on the field are tinted as
+        // While the enemy is paused, enemy cards on the field are tinted as
         // frozen. The tint moves towards its target over about a sixth of a
         // second at each end rather than snapping on/off.
         var enemyState = _levelState.EnemyState;
@@ -56,9 +56,9 @@ public sealed class LevelHudPresenter : System.IDisposable
                 continue;
             }
 
-            // Hero cards and non-Bone cards never receive a frozen value, so they keep whatever
+            // Hero cards and non-enemy cards never receive a frozen value, so they keep whatever
             // tint they had.
-            if (card.Definition.School == CardSchool.Bone && !card.IsHero())
+            if (card.Definition.School == CardSchool.Enemy && !card.IsHero())
             {
                 view.SetFrozen(_frozenAmount);
             }

@@ -62,8 +62,8 @@ public sealed class LevelIntroPresenter : IDisposable
 			await UniTask.NextFrame(ct);
 			// Enemy side appears first, then the ally side; each await finishes before the next
 			// starts.
-			await _boardView.AnimateAppearAsync(isAlly: false, ct);
-			await _boardView.AnimateAppearAsync(isAlly: true, ct);
+			await _boardView.AnimateAppearAsync(enemySide: true, ct);
+			await _boardView.AnimateAppearAsync(enemySide: false, ct);
 			await RevealEnemyAsync(ct);
 
 			var goalText = _levelState.CurrentLevel?.GoalText;
@@ -100,7 +100,7 @@ public sealed class LevelIntroPresenter : IDisposable
 
 		// SummoningAnimation returns its length in seconds, and the delay follows game time scale.
 		await UniTask.Delay(
-			TimeSpan.FromSeconds(view.SummoningAnimation(EnemyRevealScale, playSfx: true)),
+			TimeSpan.FromSeconds(view.SummoningAnimation(EnemyRevealScale)),
 			ignoreTimeScale: false,
 			PlayerLoopTiming.Update,
 			ct);
@@ -134,8 +134,8 @@ public sealed class LevelIntroPresenter : IDisposable
 			view.transform.SetParent(null, worldPositionStays: false);
 			view.transform.position = LayoutPosition(screenCenter, i, count);
 			view.transform.localScale = Vector3.one * RevealScale;
-			view.SetZone(Zone.Hud);
-			view.SetBaseSorting("Hud", sortingOrder: 1 + i);
+			view.SetZone(Zone.None);
+			view.SetBaseSorting("Hud", order: 1 + i);
 			view.AppearAnimation(i * AppearStagger, AppearDuration);
 			views.Add(view);
 		}

@@ -1,4 +1,5 @@
 using System;
+using Cysharp.Threading.Tasks;
 using R3;
 using Norvatia.DI;
 using UnityEngine;
@@ -47,8 +48,8 @@ public class LevelPresenter : IDisposable
 		if (!_levelService.IsResuming)
 		{
 			enemyCardView.gameObject.SetActive(false);
-			_boardView.PrepareAppear(isAlly: false);
-			_boardView.PrepareAppear(isAlly: true);
+			_boardView.PrepareAppear(enemySide: false);
+			_boardView.PrepareAppear(enemySide: true);
 		}
 
 		if (_levelState.IsTutorial)

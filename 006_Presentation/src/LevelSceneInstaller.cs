@@ -16,8 +16,8 @@ public class LevelSceneInstaller : Installer, IFallbackInstaller
 		if (_fallback != null) AddFallback(_fallback);
 
 		// Scene-local config.
-		Bind<IndicatorIconConfig>().FromResources("Indicator Icon Config", autoResolve: true);
-		Bind<CardAnimationsConfig>().FromResources("Animations Config/Card", autoResolve: true);
+		Bind<IndicatorIconConfig>().FromResources("Indicator Icon Config", useDiLifecycle: true);
+		Bind<CardAnimationsConfig>().FromResources("Animations Config/Card", useDiLifecycle: true);
 
 		// Local services + presenters.
 		Bind<AnimationQueueService>();

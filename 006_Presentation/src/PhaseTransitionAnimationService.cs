@@ -1,5 +1,4 @@
 using System;
-using LostFaces.Application;
 using LostFaces.Domain;
 using R3;
 using Norvatia.DI;
@@ -60,7 +59,7 @@ public sealed class PhaseTransitionAnimationService : IDisposable
                 // clearing cards and opening the end text.
                 _queue.Wait(0.5f);
                 _queue.Append(() => _cardViews.ClearAll(), duration: 1f);
-                _queue.Append(() => _displayTextPresenter.OpenLevelEnded(true, LevelEndReason.EnemyDestroyed), 0f);
+                _queue.Append(() => _displayTextPresenter.OpenLevelEnded(true, LevelEndReason.EnemyDied), 0f);
                 break;
             case LevelResult.Defeat:
                 // Defeat keeps the lanes running so the killing blow still plays out before the

@@ -15,7 +15,7 @@ public class ProfilesPresenter
     /// </summary>
     public void RunBootChoice()
     {
-        if (TESTER_MODE.Value == TesterMode.Tester)
+        if (TESTER_MODE.Value == TesterMode.FreeTesting)
         {
             Apply("Tester");
             return;

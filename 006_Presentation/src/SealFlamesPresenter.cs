@@ -1,5 +1,4 @@
 using System;
-using LostFaces.Application;
 using LostFaces.Domain;
 using R3;
 using Norvatia.DI;

@@ -222,14 +222,14 @@ public sealed class TutorialStage : ITutorialStage
     {
         var hero = _levelState.PlayerCard;
         if (hero != null)
-            _executor.EnqueueCommand(new RaiseCardSelfTriggerCommand(hero, SelfTrigger.Interval));
+            _executor.EnqueueCommand(new RaiseCardSelfTriggerCommand(hero, SelfTrigger.OnInterval));
     }
 
     /// 느린 전용 — 카드를 멈춰세워 레벨이 그리는 상태를 가르친 채 발동시킨다(적 위협 등, 동결 참고).
     public void TriggerCardInterval(CardInstance card)
     {
         if (card != null)
-            _executor.EnqueueCommand(new RaiseCardSelfTriggerCommand(card, SelfTrigger.Interval));
+            _executor.EnqueueCommand(new RaiseCardSelfTriggerCommand(card, SelfTrigger.OnInterval));
     }
 
     public CardInstance DrawPlayerToHand()
@@ -305,7 +305,7 @@ public sealed class TutorialStage : ITutorialStage
             view.transform.SetParent(null, false);
             view.transform.position = FragmentLayout(center, i, count);
             view.transform.localScale = Vector3.one * FragmentRevealScale;
-            view.SetZone(Zone.Home);
+            view.SetZone(Zone.None);
             view.SetBaseSorting("Hud", 1 + i);
             view.AppearAnimation(i * FragmentAppearStagger, FragmentAppearDuration);
             _fragmentViews.Add(view);
@@ -499,7 +499,7 @@ public sealed class TutorialStage : ITutorialStage
     public void ShowCorruptionMeter()
     {
         if (_corruptionMeter != null)
-            _corruptionMeter.Reveal();
+            _corruptionMeter.SetRevealed(true);
     }
 
     /// 부식 계측기가 target01(0~1)까지 차오른다 — 채움을 ModifyCorruption 명령으로 올려 다른 적과 같은 신호 위에 얹는다.
@@ -564,7 +564,7 @@ public sealed class TutorialStage : ITutorialStage
     public UniTask WaitForSpellCastAsync(CardInstance card, CancellationToken ct)
     {
         return _executor.Commands<CardMoveCommand>()
-            .Where(c => c.Target == card && c.ToZone == Zone.Grave)
+            .Where(c => c.Target == card && c.ToZone == Zone.Graveyard)
             .FirstAsync(ct).AsUniTask();
     }
 }

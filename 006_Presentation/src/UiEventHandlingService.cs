@@ -1,5 +1,4 @@
 using System;
-using LostFaces.Application;
 using LostFaces.Domain;
 using R3;
 using Norvatia.DI;
@@ -219,7 +218,7 @@ public class UiEventHandlingService : IDisposable
     {
         // A triggered NeedleSetter shakes the screen right away, outside the card's lane, as well
         // as running the ability animation.
-        if (cmd.Triggered && cmd.Kind == SelfTrigger.NeedleSetter)
+        if (cmd.Triggered && cmd.Kind == SelfTrigger.OnSprung)
         {
             AnimateNow(() => _screenShake.MediumShake());
         }
@@ -338,7 +337,7 @@ public class UiEventHandlingService : IDisposable
                 // swap) arrives through CardSummonCommand, not as a move.
                 break;
             case Zone.Graveyard:
-                if (cmd.Target.Definition.Type != CardType.Creature)
+                if (cmd.Target.Definition.Type != CardType.Character)
                 {
                     // Played spells are gone.
                     if (_cardViews.TryGet(cmd.Target) is CardView spellView)
@@ -404,9 +403,9 @@ public class UiEventHandlingService : IDisposable
                 RevealTrap(card);
                 return;
             }
-            // Traps always target the non-killer side of the hex, unlike enemy spawns, which use
+            // Traps always target the ally side of the hex, unlike enemy spawns, which use
             // the card's own side.
-            Vector3 target = _boardView.HexToWorld(card.State.BoardHex, killerSide: false);
+            Vector3 target = _boardView.HexToWorld(card.State.BoardHex, enemySide: false);
             _combatVfx.FlyEnemyProjectile(enemyView.transform.position, target,
                 TrapProjectileSeconds, () => RevealTrap(card));
         });

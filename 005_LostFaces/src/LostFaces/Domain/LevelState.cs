@@ -192,6 +192,7 @@ public class LevelState
         BaseMaxMana = _gameConfig.InitialMaxMana;
         ManaChargeAccumulator = 0f;
         LastHealAmount = 0;
+        LastSpellCast = null;
         LastCharacterPlayed = null;
         LastPlayedCardCost = -1;
         NextSpellDiscount = 0;

@@ -32,7 +32,7 @@ namespace LostFaces.Presentation
 
       healthText.text = card.Health.ToString();
       // Wounded health is drawn in woundedColor, and every other health state in normalColor.
-      healthText.color = card.GetHealthState() == CardStatState.Wounded ? woundedColor : normalColor;
+      healthText.color = card.GetHealthState() == CardStatState.Negative ? woundedColor : normalColor;
     }
 
     public void SetVisible(bool visible)

@@ -157,7 +157,7 @@ namespace LostFaces.Presentation
           break;
 
         case CardVisualState.Focused:
-          if (zone is Zone.PlayerBoard or Zone.EnemyBoard)
+          if (zone == Zone.Board)
           {
             _visualRoot.DOScale(_config.hoveredBoardScale, 0.05f);
           }
@@ -203,7 +203,7 @@ namespace LostFaces.Presentation
       // Focus on a board card counts as resting. The "or" pattern binds to zone alone, so this
       // reads as Focused and on either board.
       bool lifted = state != CardVisualState.Idle
-        && !(state == CardVisualState.Focused && zone is Zone.PlayerBoard or Zone.EnemyBoard);
+        && !(state == CardVisualState.Focused && zone == Zone.Board);
 
       float xOffset = 0f;
       if (lifted)

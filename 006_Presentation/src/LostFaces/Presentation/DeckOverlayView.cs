@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
 using R3;
-using R3.Triggers;
 using UnityEngine;
 using UnityEngine.UI;
 

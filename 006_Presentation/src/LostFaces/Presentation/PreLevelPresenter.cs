@@ -45,7 +45,7 @@ namespace LostFaces.Presentation
                 card.DisplayName,
                 card.Description,
                 card.Rarity,
-                card.Tribe == CardTribe.Boss,
+                card.Tribe == CardTribe.Beast,
                 position
             );
         }
