@@ -1,6 +1,6 @@
 // The start: does Unity's part and no more. It names each scene's root objects, loads "App" (whose
 // BootstrapInstaller starts the game), runs frames on the simulated clock and turns typed lines into input.
-// Arguments are lines run before the start (e.g. "online", "tester").
+// Arguments are lines run before the start (e.g. "online", "tester", "debug").
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -25,7 +25,7 @@ public static class Program
         foreach (var line in args) Run(line);
         SceneManager.LoadSceneAsync("App", LoadSceneMode.Single);
         Engine.Run(4);
-        Console.WriteLine("ready (wait <s>, click <name>, drag <a> <b|x y>, key <key>, screen, online, pause, quit)");
+        Console.WriteLine("ready (wait <s>, click <name>, drag <a> <b|x y>, key <key>, gui <label>, type <text>, screen, online, pause, quit)");
         string input;
         while ((input = Console.ReadLine()) != null)
         {
@@ -76,6 +76,13 @@ public static class Program
                 UnityEngine.Object.Destroy(((Collider2D)Field(card, name)).gameObject);
                 typeof(CardView).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(card, card.gameObject.AddComponent<Collider2D>());
             }
+            // The speech bubble prefab holds its text, backgrounds and continue button under its root.
+            var bubble = (Component)Field(UnityEngine.Object.FindFirstObjectByType<TutorialBubbleSpawner>(), "bubblePrefab");
+            var bubbleRoot = (Transform)Field(bubble, "root");
+            foreach (var child in bubble.transform.Cast<Transform>().Where(c => c != bubbleRoot).ToList()) child.SetParent(bubbleRoot, false);
+            // The level's UI buttons take clicks through the EventSystem, not through a collider under the cards.
+            foreach (var button in UnityEngine.Object.FindObjectsByType<CustomButton>(FindObjectsInactive.Include, FindObjectsSortMode.None))
+                typeof(CustomButton).GetField("buttonCollider", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(button, null);
         });
     }
 
@@ -129,9 +136,12 @@ public static class Program
                 case "key":
                     Keyboard.current[rest].Press(); Engine.Frame();
                     Keyboard.current[rest].Release(); Engine.Run(0.5f); break;
+                case "gui": Gui.Press = rest; Engine.Run(0.5f); break;
+                case "type": Gui.Type = rest; Engine.Run(0.5f); break;
                 case "screen": Console.Write(Screen()); break;
                 case "online": Engine.InternetReachability = NetworkReachability.ReachableViaLocalAreaNetwork; break;
                 case "tester": TESTER_MODE.Value = TesterMode.FreeTesting; break;
+                case "debug": Resources.Load<BuildConfig>("BuildConfig").IsDebug = true; break;
                 case "pause": Engine.Pause(true); Engine.Frame(); Engine.Pause(false); Engine.Run(0.5f); break;
                 case "quit": UnityEngine.Application.Quit(); Engine.Frame(); return false;
                 default: Console.WriteLine("? " + line); break;
@@ -256,6 +266,7 @@ public static class Program
             }
             if (tiles.Count > 0) text.AppendLine("  tiles " + string.Join(' ', tiles));
         }
+        if (Gui.Drawn.Count > 0) text.AppendLine("[GUI] " + string.Join(" ", Gui.Drawn));
         return text.ToString();
     }
 }

@@ -43,6 +43,7 @@ namespace StandIn
             Time.deltaTime = Time.unscaledDeltaTime = Time.time = Time.unscaledTime = 0;
             Time.frameCount = 0;
             Time.timeScale = 1;
+            Gui.Press = Gui.Type = null;
             UnityEngine.Random.InitState(1);
             InternetReachability = NetworkReachability.NotReachable;
             if (_ownPath != null && Directory.Exists(_ownPath)) Directory.Delete(_ownPath, true);
@@ -74,6 +75,7 @@ namespace StandIn
             _clock.Run();
             Hook(() => TweenPhase?.Invoke(dt, FrameTime));
             World.RunUpdate("LateUpdate");
+            Gui.Drawn.Clear(); Event.current = new Event { type = EventType.Repaint }; World.RunUpdate("OnGUI"); Gui.Press = null;
             PlayerLoop.Run(PlayerLoop.EndOfFrame);
             World.ProcessDestroys();
         }

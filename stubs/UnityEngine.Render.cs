@@ -304,7 +304,7 @@ namespace UnityEngine
         public static void DrawLine(Vector3 from, Vector3 to) { }
     }
 
-    // IMGUI: nothing is drawn and no control is ever clicked.
+    // IMGUI, as StandIn.Gui records and presses it (below).
     public class GUIStyleState { public Color textColor { get; set; } }
     public sealed class GUIStyle
     {
@@ -329,24 +329,38 @@ namespace UnityEngine
         public static Color color { get; set; } = Color.white;
         public static GUISkin skin { get; set; } = new();
         public static void DrawTexture(Rect position, Texture image) { }
-        public static bool Button(Rect position, string text) => false;
+        public static bool Button(Rect position, string text) => StandIn.Gui.Pressed(text);
         public static void Box(Rect position, GUIContent content) { }
-        public static void Label(Rect position, string text, GUIStyle style) { }
+        public static void Label(Rect position, string text, GUIStyle style) => StandIn.Gui.Drawn.Add(text);
     }
     public class GUILayout
     {
         public static GUILayoutOption Height(float height) => new();
         public static GUILayoutOption Width(float width) => new();
-        public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { }
-        public static void Label(string text, params GUILayoutOption[] options) { }
-        public static bool Button(string text, params GUILayoutOption[] options) => false;
-        public static bool Toggle(bool value, string text, params GUILayoutOption[] options) => value;
-        public static string TextField(string text, params GUILayoutOption[] options) => text;
+        public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) => StandIn.Gui.Drawn.Add(text);
+        public static void Label(string text, params GUILayoutOption[] options) => StandIn.Gui.Drawn.Add(text);
+        public static bool Button(string text, params GUILayoutOption[] options) => StandIn.Gui.Pressed(text);
+        public static bool Toggle(bool value, string text, params GUILayoutOption[] options) => StandIn.Gui.Pressed(text) != value;
+        public static string TextField(string text, params GUILayoutOption[] options) => StandIn.Gui.Typed(text);
         public static void Space(float pixels) { }
         public static void FlexibleSpace() { }
         public static void BeginArea(Rect screenRect) { }
         public static void EndArea() { }
         public static void BeginHorizontal(params GUILayoutOption[] options) { }
         public static void EndHorizontal() { }
+    }
+}
+
+namespace StandIn
+{
+    // Host: IMGUI input and output. OnGUI runs once a frame with a Repaint event; a button or toggle is pressed by
+    // its label during the next frame, text goes to the next text field; the last frame's labels, [buttons] and
+    // {fields} are kept.
+    public static class Gui
+    {
+        public static string Press, Type;
+        public static readonly System.Collections.Generic.List<string> Drawn = new();
+        internal static bool Pressed(string label) { Drawn.Add($"[{label}]"); if (label.Trim() != Press?.Trim()) return false; Press = null; return true; }
+        internal static string Typed(string text) { var t = Type ?? text; Type = null; Drawn.Add("{" + t + "}"); return t; }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using LostFaces.Application;
 using LostFaces.Domain;
 using R3;
 using Norvatia.DI;

@@ -40,11 +40,10 @@ namespace LostFaces.Application
         public void ResumeLevel() => _levelService.Resume();
 
         /// <summary>
-        /// Leaves the running level: it is ended and saved so that it is not offered again.
+        /// Leaves the running level: it is saved as it stands, so that Continue in the main menu resumes it.
         /// </summary>
         public void ClearAndSaveLevel()
         {
-            _levelState.MarkEnded();
             _saveService.SaveLevel();
         }
 

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
 using R3;
+using R3.Triggers;
 using UnityEngine;
 using UnityEngine.UI;
 
