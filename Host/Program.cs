@@ -25,7 +25,7 @@ public static class Program
         foreach (var line in args) Run(line);
         SceneManager.LoadSceneAsync("App", LoadSceneMode.Single);
         Engine.Run(4);
-        Console.WriteLine("ready (wait <s>, click <name>, drag <a> <b|x y>, key <key>, gui <label>, type <text>, screen, online, pause, quit)");
+        Console.WriteLine("ready (wait <s>, click <name>, drag <a> <b|x y>, move <a|x y>, key <key>, gui <label>, type <text>, screen, online, pause, quit)");
         string input;
         while ((input = Console.ReadLine()) != null)
         {
@@ -133,6 +133,9 @@ public static class Program
                 case "wait": Engine.Run(float.Parse(rest, CultureInfo.InvariantCulture)); break;
                 case "click": StandIn.Pointer.Click(Find(rest)); Engine.Run(0.5f); break;
                 case "drag": Drag(rest); break;
+                case "move":
+                    Mouse.current.MoveTo(TryPoint(rest, out var to) ? to : throw new ArgumentException("move where? " + rest));
+                    Engine.Run(0.5f); break;
                 case "key":
                     Keyboard.current[rest].Press(); Engine.Frame();
                     Keyboard.current[rest].Release(); Engine.Run(0.5f); break;
