@@ -171,6 +171,8 @@ public static class Program
         var mouse = Mouse.current;
         mouse.MoveTo(from); Engine.Frame();
         mouse.leftButton.Press(); Engine.Run(0.2f);
+        // The drag takes the card under the pointer once it moves, as a hand moves a few pixels first.
+        mouse.MoveTo(from + new Vector2(0, 2)); Engine.Frame();
         for (var i = 1; i <= 10; i++) { mouse.MoveTo(from + (to - from) * (i / 10f)); Engine.Frame(); }
         mouse.leftButton.Release(); Engine.Run(0.5f);
     }
