@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Norvatia.DI;
 
 namespace LostFaces.Infrastructure
 {
@@ -11,6 +12,8 @@ namespace LostFaces.Infrastructure
     public class SaveProfileService
     {
         public const string TesterProfile = "Tester";
+
+        [Inject] private IAccountService _account;
 
         public static string Root => Path.Combine(UnityEngine.Application.persistentDataPath, "Profiles");
         private static string LastFile => Path.Combine(UnityEngine.Application.persistentDataPath, "last-profile.txt");
@@ -64,6 +67,11 @@ namespace LostFaces.Infrastructure
         public void DeleteProfile(string profile)
         {
             Directory.Delete(Folder(profile), true);
+            // The cloud copy goes too, or the next online start would bring the profile back.
+            if (_account.UserId != null && Directory.Exists(Path.Combine(StandIn.Cloud.Folder, _account.UserId, profile)))
+            {
+                Directory.Delete(Path.Combine(StandIn.Cloud.Folder, _account.UserId, profile), true);
+            }
             if (ActiveProfile == profile)
             {
                 ActiveProfile = null;

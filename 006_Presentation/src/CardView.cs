@@ -505,7 +505,7 @@ public class CardView : MonoBehaviour
     {
         ResetView();
         CardInstance   = card;
-        // Only enemy land cards cannot be dragged; every other card can.
+        // Only enemy character cards cannot be dragged; every other card can.
         IsDraggable    = !card.IsEnemySide() || card.Definition.Type != CardType.Character;
         
         cardFace.Bind(card);
@@ -608,7 +608,7 @@ public class CardView : MonoBehaviour
 
     public void UpdateDropableGlow(bool active)
     {
-        // Land cards use the board drop glow and all other cards the regular one; both are cleared
+        // Character cards use the board drop glow and all other cards the regular one; both are cleared
         // first so only one can ever be shown.
         GameObject glow = CardInstance != null && CardInstance.Definition.Type == CardType.Character
             ? dropableBoardGlowEffect
@@ -729,7 +729,7 @@ public class CardView : MonoBehaviour
         if (quadRenderer.material != null)
             quadRenderer.material.DOKill();
 
-        // Blood-cost cards use the corrupted spectral material and sparks, and all others the
+        // Corruption-cost cards use the corrupted spectral material and sparks, and all others the
         // regular ones.
         bool corrupted = CardInstance != null && CardInstance.Definition.CostType == CardCostType.Corruption;
         ConvertToSpectral(corrupted);

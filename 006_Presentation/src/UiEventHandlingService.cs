@@ -217,7 +217,7 @@ public class UiEventHandlingService : IDisposable
 
     void Handle(RaiseCardSelfTriggerCommand cmd)
     {
-        // A triggered NeedleSetter shakes the screen right away, outside the card's lane, as well
+        // A sprung trap shakes the screen right away, outside the card's lane, as well
         // as running the ability animation.
         if (cmd.Triggered && cmd.Kind == SelfTrigger.OnSprung)
         {

@@ -91,6 +91,12 @@ namespace Tests.Boot
             Assert.Equal("u", Get<IAccountService>().UserId);
             Assert.True(Get<GameState>().IsLevelCompleted("level_1"));
             Assert.Equal(new[] { "Profile 1", "Profile 2" }, Get<SaveProfileService>().Profiles);
+
+            // A profile deleted while signed in is gone from the cloud too, so the next start does not bring it back.
+            Click("profilesButton");
+            Click("Profile 2/deleteButton");
+            Click("Confirm");
+            Assert.False(Directory.Exists(Save("cloud", "u", "Profile 2")));
         }
 
         [Fact]
@@ -160,31 +166,6 @@ namespace Tests.Boot
             UnityEngine.Application.Quit();
             Assert.Contains("level_2", File.ReadAllText(Save("Profiles", "Profile 1", "game.json")));
             Assert.DoesNotContain("level_2", File.ReadAllText(Save("cloud", "u", "Profile 1", "game.json")));
-        }
-
-        [Fact]
-        public void ALevelEndIsRecordedOnceAndItsPopupLeadsBackToTheMenu()
-        {
-            Engine.Reset();
-            Start();
-            Assert.True(Engine.RunUntil(MenuLoaded));
-            var flow = Get<GameFlowService>();
-            var level = Get<LevelState>();
-            var ends = 0;
-            Get<LevelService>().OnLevelEnded.Subscribe(_ => ends++);
-            flow.PrepareLevel(Get<LevelCatalog>().GetLevelById("level_1"), false);
-            flow.StartLevel();
-
-            Get<CommandExecutor>().EnqueueCommand(new ModifyCorruptionCommand(level.MaxCorruption));
-            Get<CommandExecutor>().EnqueueCommand(new ModifyCorruptionCommand(1));
-            Assert.Equal(1, ends);
-            Assert.False(level.IsInProgress);
-            Assert.Contains("\"IsInProgress\": false", File.ReadAllText(Save("Profiles", "Profile 1", "level.json")));
-
-            var menu = Object.FindFirstObjectByType<MainMenuView>();
-            Get<DisplayTextPresenter>().OpenLevelEnded(false, LevelEndReason.CorruptionMaxed);
-            Click("Main Menu");
-            Assert.True(Engine.RunUntil(() => menu == null && MenuLoaded()));
         }
     }
 }

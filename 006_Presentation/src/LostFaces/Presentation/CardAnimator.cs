@@ -200,8 +200,7 @@ namespace LostFaces.Presentation
     // focused in hand) and leans away from the side of the screen it is on.
     public void UpdateShadow(CardVisualState state, Zone zone, Vector3 worldPos)
     {
-      // Focus on a board card counts as resting. The "or" pattern binds to zone alone, so this
-      // reads as Focused and on either board.
+      // Focus on a board card counts as resting.
       bool lifted = state != CardVisualState.Idle
         && !(state == CardVisualState.Focused && zone == Zone.Board);
 
