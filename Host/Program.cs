@@ -80,9 +80,6 @@ public static class Program
             var bubble = (Component)Field(UnityEngine.Object.FindFirstObjectByType<TutorialBubbleSpawner>(), "bubblePrefab");
             var bubbleRoot = (Transform)Field(bubble, "root");
             foreach (var child in bubble.transform.Cast<Transform>().Where(c => c != bubbleRoot).ToList()) child.SetParent(bubbleRoot, false);
-            // The level's UI buttons take clicks through the EventSystem, not through a collider under the cards.
-            foreach (var button in UnityEngine.Object.FindObjectsByType<CustomButton>(FindObjectsInactive.Include, FindObjectsSortMode.None))
-                typeof(CustomButton).GetField("buttonCollider", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(button, null);
         });
     }
 
@@ -96,6 +93,9 @@ public static class Program
     public static T View<T>() where T : Component
     {
         var view = typeof(PopupExtension).IsAssignableFrom(typeof(T)) ? Engine.Create<T>(null, typeof(Popup)) : Engine.Create<T>();
+        // UI buttons take clicks through the EventSystem: the scene leaves their world collider empty.
+        foreach (var button in view.GetComponentsInChildren<CustomButton>(true))
+            typeof(CustomButton).GetField("buttonCollider", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(button, null);
         Component owner = (Component)view.GetComponent<Popup>() ?? view;
         GameObject Field(string name) => owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(owner) switch
         {
@@ -150,7 +150,7 @@ public static class Program
                 default: Console.WriteLine("? " + line); break;
             }
         }
-        catch (Exception e) when (e is ArgumentException or FormatException)
+        catch (Exception e)
         {
             Console.WriteLine("? " + e.Message);
         }

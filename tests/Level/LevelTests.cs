@@ -26,15 +26,6 @@ public class LevelTests
         Popup._openQueue.Clear();
         setup?.Invoke();
         Program.DefineScenes();
-        // The level's UI buttons take clicks through the EventSystem: the collider a blank placeholder gives each
-        // one would sit at the world origin, under the cards.
-        var level = ((Dictionary<string, System.Action>)typeof(SceneManager).GetField("Definitions", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))["Level"];
-        Engine.DefineScene("Level", () =>
-        {
-            level();
-            foreach (var button in Object.FindObjectsByType<CustomButton>(FindObjectsInactive.Include, FindObjectsSortMode.None))
-                typeof(CustomButton).GetField("buttonCollider", Private).SetValue(button, null);
-        });
         SceneManager.LoadSceneAsync("App", LoadSceneMode.Single);
         Assert.True(Engine.RunUntil(() => SceneManager.GetSceneByName("Menu").IsValid()));
     }
