@@ -1,3 +1,5 @@
+// IAccountService is the game's sign-in; LocalAccountService is a plain stand-in for the sign-in service, which
+// cannot be had here: it signs in an anonymous user whose id is kept on this machine.
 using System;
 using System.IO;
 using Cysharp.Threading.Tasks;
