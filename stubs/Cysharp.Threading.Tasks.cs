@@ -12,8 +12,8 @@ using UnityEngine;
 
 namespace Cysharp.Threading.Tasks
 {
-    public enum PlayerLoopTiming { Initialization, EarlyUpdate, FixedUpdate, PreUpdate, Update, PreLateUpdate, PostLateUpdate }
-    public enum DelayType { DeltaTime, UnscaledDeltaTime, Realtime }
+    public enum PlayerLoopTiming { Update }
+    public enum DelayType { DeltaTime, Realtime }
 
     internal class Promise
     {
@@ -104,8 +104,6 @@ namespace Cysharp.Threading.Tasks
             public void UnsafeOnCompleted(Action continuation) { if (_p == null) continuation(); else _p.OnCompleted(continuation); }
         }
 
-        public static UniTask<T> FromResult<T>(T value) => new(value);
-        public static UniTask FromException(Exception ex) { var p = new Promise(); p.TrySetException(ex); return new UniTask(p); }
         public static UniTask FromCanceled(CancellationToken ct = default) { var p = new Promise(); p.TrySetCanceled(ct); return new UniTask(p); }
 
         public static UniTask Delay(TimeSpan delayTimeSpan, bool ignoreTimeScale = false, PlayerLoopTiming delayTiming = PlayerLoopTiming.Update, CancellationToken cancellationToken = default, bool cancelImmediately = false)
@@ -132,7 +130,6 @@ namespace Cysharp.Threading.Tasks
 
         public static SwitchToMainThreadAwaitable SwitchToMainThread(CancellationToken cancellationToken = default) => default;
 
-        public static UniTask WhenAll(params UniTask[] tasks) => WhenAll((IEnumerable<UniTask>)tasks);
         public static UniTask WhenAll(IEnumerable<UniTask> tasks)
         {
             var all = tasks.ToArray();
@@ -245,7 +242,6 @@ namespace Cysharp.Threading.Tasks
             var aw = task.GetAwaiter();
             aw.UnsafeOnCompleted(() => Report(aw.GetResult));
         }
-        public static void Forget<T>(this UniTask<T> task) => ((UniTask)task).Forget();
         private static void Report(Action getResult)
         {
             try { getResult(); }

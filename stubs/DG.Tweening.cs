@@ -402,10 +402,9 @@ namespace DG.Tweening
         public static Tweener DOShakePosition(this Transform target, float duration, float strength = 1, int vibrato = 10,
             float randomness = 90, bool snapping = false, bool fadeOut = true)
         {
-            var rnd = new System.Random();
             var offsets = new Vector3[Math.Max(vibrato, 1)];
             for (int i = 0; i < offsets.Length; i++)
-                offsets[i] = new Vector3((float)rnd.NextDouble() * 2 - 1, (float)rnd.NextDouble() * 2 - 1, 0) * strength;
+                offsets[i] = new Vector3(UnityEngine.Random.Range(-1f, 1f), UnityEngine.Random.Range(-1f, 1f), 0) * strength;
             return V3(target, () => target.localPosition, v => target.localPosition = v, default, duration,
                 (a, _, t) => t >= 1 ? a : a + offsets[(int)(t * offsets.Length)] * (fadeOut ? 1 - t : 1)).SetEase(Ease.Linear);
         }

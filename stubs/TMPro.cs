@@ -37,11 +37,6 @@ namespace TMPro
 
     public struct VertexGradient
     {
-        public Color topLeft, topRight, bottomLeft, bottomRight;
-
-        public VertexGradient(Color color0, Color color1, Color color2, Color color3)
-        {
-            topLeft = color0; topRight = color1; bottomLeft = color2; bottomRight = color3;
-        }
+        public VertexGradient(Color color0, Color color1, Color color2, Color color3) { }
     }
 }

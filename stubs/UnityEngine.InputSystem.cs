@@ -7,14 +7,13 @@ using UnityEngine.InputSystem.Controls;
 
 namespace UnityEngine.InputSystem.Controls
 {
-    public class ButtonControl : InputControl<float>
+    public class ButtonControl
     {
         bool _pressed, _downSinceFrame, _upSinceFrame;
 
         public bool isPressed => _pressed;
         public bool wasPressedThisFrame { get; private set; }
         public bool wasReleasedThisFrame { get; private set; }
-        public override float ReadValue() => _pressed ? 1 : 0;
 
         public ButtonControl() { InputState.Buttons.Add(this); }
 
@@ -63,8 +62,8 @@ namespace UnityEngine.InputSystem
 
     public class Mouse : Pointer
     {
-        // Host may replace or null these; a fresh mouse after each Engine.Reset.
-        public static Mouse current { get => InputState.mouse; set => InputState.mouse = value; }
+        // A fresh mouse after each Engine.Reset.
+        public static Mouse current => InputState.mouse;
         public ButtonControl leftButton { get; } = new();
         public ButtonControl rightButton { get; } = new();
     }
@@ -81,8 +80,8 @@ namespace UnityEngine.InputSystem
     {
         readonly Dictionary<string, KeyControl> _keys = new(StringComparer.OrdinalIgnoreCase);
 
-        // Host may replace or null it; a fresh keyboard after each Engine.Reset.
-        public static Keyboard current { get => InputState.keyboard; set => InputState.keyboard = value; }
+        // A fresh keyboard after each Engine.Reset.
+        public static Keyboard current => InputState.keyboard;
 
         // Host and bindings: a key by its control name, e.g. "escape", "space", "a".
         public KeyControl this[string key] => _keys.TryGetValue(key, out var k) ? k : _keys[key] = new KeyControl();

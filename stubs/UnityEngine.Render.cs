@@ -6,13 +6,13 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
-    public enum RenderTextureFormat { ARGB32, Depth, ARGBHalf, Default = 7 }
-    public enum RenderTextureReadWrite { Default, Linear, sRGB }
-    public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-    public enum EventType { MouseDown, MouseUp, MouseMove, MouseDrag, KeyDown, KeyUp, ScrollWheel, Repaint, Layout }
+    public enum RenderMode { ScreenSpaceOverlay }
+    public enum RenderTextureFormat { ARGB32 }
+    public enum RenderTextureReadWrite { sRGB }
+    public enum ParticleSystemStopBehavior { StopEmitting }
+    public enum FontStyle { Normal, Bold }
+    public enum TextAnchor { UpperLeft, MiddleCenter }
+    public enum EventType { MouseDown, Repaint }
 
     public class Shader : Object
     {
@@ -70,10 +70,8 @@ namespace UnityEngine
         public Texture mainTexture { get => _props.TryGetValue(Shader.PropertyToID("_MainTex"), out var t) ? t as Texture : null; set => _props[Shader.PropertyToID("_MainTex")] = value; }
         public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
         public void SetFloat(int nameID, float value) => _props[nameID] = value;
-        public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
-        public float GetFloat(int nameID) => _props.TryGetValue(nameID, out var v) && v is float f ? f : 0f;
-        public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
-        public void SetColor(int nameID, Color value) => _props[nameID] = value;
+        public float GetFloat(string name) => _props.TryGetValue(Shader.PropertyToID(name), out var v) && v is float f ? f : 0f;
+        public void SetColor(string name, Color value) => _props[Shader.PropertyToID(name)] = value;
         private Color GetColor(int nameID) => _props.TryGetValue(nameID, out var v) && v is Color c ? c : Color.white;
         internal override void OnCloned() => _props = new(_props);
     }
@@ -85,12 +83,12 @@ namespace UnityEngine
         internal void CopyTo(MaterialPropertyBlock other) { other._props.Clear(); foreach (var kv in _props) other._props[kv.Key] = kv.Value; }
     }
 
-    // Sorting layers get their value in the order their names are first used; "Default" is 0.
+    // The project's sorting layers back to front, as its settings hold them; a layer's ID is its value, an unknown name is "Default" (0).
     public struct SortingLayer
     {
-        private static readonly List<string> Names = new() { "Default" };
-        internal static int NameToID(string name) { lock (Names) { int i = Names.IndexOf(name ?? "Default"); if (i < 0) { Names.Add(name); i = Names.Count - 1; } return i; } }
-        internal static string IDToName(int id) { lock (Names) return id >= 0 && id < Names.Count ? Names[id] : "Default"; }
+        private static readonly string[] Names = { "Default", "Card", "Hand", "Hud", "OverEverything" };
+        internal static int NameToID(string name) => Math.Max(0, Array.IndexOf(Names, name));
+        internal static string IDToName(int id) => id >= 0 && id < Names.Length ? Names[id] : "Default";
         public static int GetLayerValueFromID(int id) => id;
     }
 
@@ -101,13 +99,12 @@ namespace UnityEngine
         private readonly MaterialPropertyBlock _block = new();
         public bool enabled { get; set; } = true;
         // A renderer without a material gets a blank one, as every renderer of a scene or prefab has one.
-        public Material sharedMaterial { get => _shared ? _shared : _shared = new Material((Shader)null) { name = "Default-Material" }; set { _shared = value; _instance = null; } }
+        public Material sharedMaterial => _shared ? _shared : _shared = new Material((Shader)null) { name = "Default-Material" };
         public Material material
         {
             get => _instance ? _instance : _instance = new Material(sharedMaterial);
             set { _shared = value; _instance = value; }
         }
-        public int sortingOrder { get; set; }
         public int sortingLayerID { get; set; }
         public string sortingLayerName { get => SortingLayer.IDToName(sortingLayerID); set => sortingLayerID = SortingLayer.NameToID(value); }
         public void GetPropertyBlock(MaterialPropertyBlock dest) => _block.CopyTo(dest);
@@ -124,14 +121,12 @@ namespace UnityEngine
 
     public sealed class SpriteMask : Renderer
     {
-        public Sprite sprite { get; set; }
         public float alphaCutoff { get; set; } = 0.2f;
     }
 
     public sealed class TrailRenderer : Renderer
     {
         public bool emitting { get; set; } = true;
-        public void Clear() { }
     }
 
     public sealed class LineRenderer : Renderer
@@ -147,10 +142,9 @@ namespace UnityEngine
 
     public sealed class ParticleSystem : Component
     {
-        public bool isPlaying { get; private set; }
-        public void Play() => isPlaying = true;
-        public void Stop() => isPlaying = false;
-        public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior) => isPlaying = false;
+        public void Play() { }
+        public void Stop() { }
+        public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior) { }
         public void Clear() { }
     }
 
@@ -164,10 +158,10 @@ namespace UnityEngine
                 return cams.FirstOrDefault(c => c.gameObject.CompareTag("MainCamera")) ?? cams.FirstOrDefault();
             }
         }
-        public bool orthographic { get; set; } = true;
-        public float orthographicSize { get; set; } = 5f;
-        public float fieldOfView { get; set; } = 60f;
-        public float nearClipPlane { get; set; } = 0.3f;
+        public bool orthographic { get; } = true;
+        public float orthographicSize { get; } = 5f;
+        public float fieldOfView { get; } = 60f;
+        public float nearClipPlane { get; } = 0.3f;
         public RenderTexture targetTexture { get; set; }
         public Rect pixelRect => targetTexture ? new Rect(0, 0, targetTexture.width, targetTexture.height) : new Rect(0, 0, Screen.width, Screen.height);
         public float aspect => pixelRect.width / pixelRect.height;
@@ -202,16 +196,15 @@ namespace UnityEngine
         }
     }
 
-    // A Collider2D is a box: size (default 1x1, a stand-in field) and offset around its transform, scaled by lossyScale.
+    // A Collider2D is a box: size (default 1x1, a stand-in field) around its transform, scaled by lossyScale.
     public class Collider2D : Behaviour
     {
-        public Vector2 offset { get; set; }
         public Vector2 size { get; set; } = Vector2.one;
         public bool isTrigger { get; set; }
         public bool OverlapPoint(Vector2 point)
         {
             var local = transform.InverseTransformPoint(new Vector3(point.x, point.y, transform.position.z));
-            var d = (Vector2)local - offset;
+            var d = (Vector2)local;
             return Mathf.Abs(d.x) <= size.x / 2 && Mathf.Abs(d.y) <= size.y / 2;
         }
     }
@@ -219,9 +212,7 @@ namespace UnityEngine
     public struct RaycastHit2D
     {
         public Collider2D collider { get; internal set; }
-        public Vector2 point { get; internal set; }
         public float distance { get; internal set; }
-        public Transform transform => collider ? collider.transform : null;
     }
 
     public static class Physics2D
@@ -236,7 +227,7 @@ namespace UnityEngine
                 float t = (c.transform.position.z - ray.origin.z) / ray.direction.z;
                 if (t < 0 || t > distance) continue;
                 var p = ray.GetPoint(t);
-                if (c.OverlapPoint(p)) results.Add(new RaycastHit2D { collider = c, point = p, distance = t });
+                if (c.OverlapPoint(p)) results.Add(new RaycastHit2D { collider = c, distance = t });
             }
             results.Sort((a, b) => a.distance.CompareTo(b.distance));
             return results.Count;
@@ -255,13 +246,12 @@ namespace UnityEngine
         private RenderMode _mode;
         public RenderMode renderMode { get => _mode; set { _mode = value; Fit(); } }
         public int sortingOrder { get; set; }
-        public Camera worldCamera { get; set; }
         public Rect pixelRect => new(0, 0, Screen.width, Screen.height);
         public static void ForceUpdateCanvases() { }
         internal override void OnStandInAdded() { _go.UpgradeToRect(); Fit(); }
         private void Fit()
         {
-            if (_mode == RenderMode.WorldSpace || transform is not RectTransform rt || transform.parent?.GetComponentInParent<Canvas>(true) is not null) return;
+            if (transform is not RectTransform rt || transform.parent?.GetComponentInParent<Canvas>(true) is not null) return;
             rt.anchorMin = rt.anchorMax = rt.pivot = new Vector2(0.5f, 0.5f);
             rt.sizeDelta = new Vector2(Screen.width, Screen.height);
             rt.position = new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
@@ -280,7 +270,7 @@ namespace UnityEngine
     public struct UIVertex
     {
         public Vector3 position;
-        public Vector4 uv0, uv1, uv2, uv3;
+        public Vector4 uv1, uv2;
         public Color color;
     }
 
@@ -313,9 +303,9 @@ namespace UnityEngine
         public FontStyle fontStyle { get; set; }
         public int fontSize { get; set; }
         public TextAnchor alignment { get; set; }
-        public GUIStyleState normal { get; set; } = new();
+        public GUIStyleState normal { get; } = new();
     }
-    public sealed class GUISkin { public GUIStyle label { get; set; } = new(); }
+    public sealed class GUISkin { public GUIStyle label { get; } = new(); }
     public class GUIContent { public static GUIContent none => new(); }
     public sealed class GUILayoutOption { }
     public sealed class Event
@@ -327,7 +317,7 @@ namespace UnityEngine
     public class GUI
     {
         public static Color color { get; set; } = Color.white;
-        public static GUISkin skin { get; set; } = new();
+        public static GUISkin skin { get; } = new();
         public static void DrawTexture(Rect position, Texture image) { }
         public static bool Button(Rect position, string text) => StandIn.Gui.Pressed(text);
         public static void Box(Rect position, GUIContent content) { }

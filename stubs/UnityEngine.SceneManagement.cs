@@ -10,13 +10,11 @@ namespace UnityEngine.SceneManagement
 
     internal sealed class SceneData
     {
-        private static int _next;
-        internal readonly int Handle = ++_next;
         internal string Name;
         internal bool Loaded;
     }
 
-    public struct Scene : IEquatable<Scene>
+    public struct Scene
     {
         internal readonly SceneData _data;
         internal Scene(SceneData data) { _data = data; }
@@ -27,11 +25,6 @@ namespace UnityEngine.SceneManagement
             var d = _data;
             return World.Objects.Where(g => !g._destroyed && g._transform._parent is null && g._scene == d).ToArray();
         }
-        public static bool operator ==(Scene a, Scene b) => a._data == b._data;
-        public static bool operator !=(Scene a, Scene b) => a._data != b._data;
-        public bool Equals(Scene o) => _data == o._data;
-        public override bool Equals(object o) => o is Scene s && Equals(s);
-        public override int GetHashCode() => _data?.Handle ?? 0;
     }
 
     public static class SceneManager
@@ -62,7 +55,6 @@ namespace UnityEngine.SceneManagement
         public static int sceneCount => Scenes.Count;
         public static Scene GetSceneAt(int index) => new(Scenes[index]);
         public static Scene GetSceneByName(string name) => new(Scenes.FirstOrDefault(s => s.Name == name));
-        public static Scene GetActiveScene() => new(Active);
         public static bool SetActiveScene(Scene scene)
         {
             if (!scene.IsValid()) return false;

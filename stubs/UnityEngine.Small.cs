@@ -48,11 +48,8 @@ namespace UnityEngine.Scripting
 
 namespace UnityEngine.Serialization
 {
-    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
-    public class FormerlySerializedAsAttribute : Attribute
-    {
-        public FormerlySerializedAsAttribute(string oldName) { }
-    }
+    // The game only imports this namespace; an internal holder keeps it in existence.
+    internal sealed class FormerlySerializedAsAttribute : Attribute { }
 }
 
 namespace UnityEngine.Rendering

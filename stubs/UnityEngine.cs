@@ -12,14 +12,12 @@ using UnityEngine.SceneManagement;
 namespace UnityEngine
 {
     public enum FindObjectsInactive { Exclude, Include }
-    public enum FindObjectsSortMode { None, InstanceID }
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
+    public enum FindObjectsSortMode { None }
+    public enum HideFlags { None = 0 }
 
     public class Object
     {
-        private static int _nextId;
         internal bool _destroyed;
-        private int _id;
         private string _name;
 
         public string name
@@ -28,7 +26,6 @@ namespace UnityEngine
             set { if (this is Component c && c._go is not null) c._go.name = value; else _name = value; }
         }
         public HideFlags hideFlags { get; set; }
-        public int GetInstanceID() => _id != 0 ? _id : _id = Interlocked.Increment(ref _nextId);
 
         public static bool operator ==(Object x, Object y)
         {
@@ -53,7 +50,6 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Cloner.Instantiate(original, parent, false, null);
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => Cloner.Instantiate(original, parent, worldPositionStays, null);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => Cloner.Instantiate(original, null, false, (position, rotation));
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => Cloner.Instantiate(original, parent, false, (position, rotation));
 
         public static T FindFirstObjectByType<T>() where T : Object => FindFirstObjectByType<T>(FindObjectsInactive.Exclude);
         public static T FindFirstObjectByType<T>(FindObjectsInactive findObjectsInactive) where T : Object
@@ -62,7 +58,7 @@ namespace UnityEngine
         public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) where T : Object
             => World.Find(typeof(T), findObjectsInactive == FindObjectsInactive.Include).OfType<T>().ToArray();
 
-        internal Object MemberwiseCopy() { var o = (Object)MemberwiseClone(); o._id = 0; o.OnCloned(); return o; }
+        internal Object MemberwiseCopy() { var o = (Object)MemberwiseClone(); o.OnCloned(); return o; }
         internal virtual void OnCloned() { }
     }
 
@@ -76,7 +72,6 @@ namespace UnityEngine
         internal Action _onDestroyed;
         internal void InvokeDestroyed() { var a = _onDestroyed; _onDestroyed = null; try { a?.Invoke(); } catch (Exception e) { Debug.LogException(e); } }
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, Type.EmptyTypes) { }
         public GameObject(string name, params Type[] components)
         {
@@ -91,7 +86,6 @@ namespace UnityEngine
         }
 
         public Transform transform => _transform;
-        public GameObject gameObject => this;
         public bool activeSelf => _activeSelf;
         public bool activeInHierarchy => !_isAsset && !_destroyed && !_dying && _activeSelf && (_transform._parent is null || _transform._parent.gameObject.activeInHierarchy);
         public int layer { get; set; }
@@ -122,7 +116,7 @@ namespace UnityEngine
         }
 
         private static bool NeedsRect(Type t) => t.GetCustomAttributes(typeof(RequireComponent), true).Cast<RequireComponent>()
-            .Any(r => r.m_Type0 == typeof(RectTransform) || r.m_Type1 == typeof(RectTransform) || r.m_Type2 == typeof(RectTransform));
+            .Any(r => r.m_Type0 == typeof(RectTransform));
 
         internal void UpgradeToRect()
         {
@@ -165,10 +159,8 @@ namespace UnityEngine
         public Transform transform => _go?._transform;
         internal virtual void OnStandInAdded() { }
         public T GetComponent<T>() => _go.GetComponent<T>();
-        public Component GetComponent(Type type) => _go.GetComponent(type);
         public bool TryGetComponent<T>(out T component) => _go.TryGetComponent(out component);
         public bool TryGetComponent(Type type, out Component component) => _go.TryGetComponent(type, out component);
-        public T[] GetComponents<T>() => _go.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => _go.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => _go.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>(bool includeInactive = false) => _go.GetComponentInParent<T>(includeInactive);
@@ -203,7 +195,6 @@ namespace UnityEngine
 
     public class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
         public static ScriptableObject CreateInstance(Type type) => Awoken((ScriptableObject)Activator.CreateInstance(type, true));
         internal static ScriptableObject Awoken(ScriptableObject so)
         {
@@ -254,7 +245,7 @@ namespace UnityEngine
         }
         private static float Div(float a, float b) => b == 0 ? 0 : a / b;
 
-        public Transform parent { get => _parent; set => SetParent(value); }
+        public Transform parent => _parent;
         public Transform root { get { var t = this; while (t._parent is not null) t = t._parent; return t; } }
         public int childCount => _children.Count;
         public Transform GetChild(int index) => _children[index];
@@ -373,7 +364,7 @@ namespace UnityEngine
         public static void LogException(Exception exception) => Console.WriteLine("[Exception] " + exception);
     }
 
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+    public enum NetworkReachability { NotReachable, ReachableViaLocalAreaNetwork }
 
     public static class Application
     {
@@ -391,7 +382,7 @@ namespace UnityEngine
         }
     }
 
-    public enum ScreenOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation }
+    public enum ScreenOrientation { LandscapeLeft }
 
     public static class Screen
     {
@@ -399,19 +390,22 @@ namespace UnityEngine
         public static int height { get; internal set; } = 1080;
         public static float dpi => 160f;
         public static Rect safeArea => new(0, 0, width, height);
-        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
+        public static ScreenOrientation orientation { get; } = ScreenOrientation.LandscapeLeft;
     }
 
-    // Legacy input (FlexibleScrollRect): nothing drives it in the stand-in, so no button is ever released and no wheel turns.
+    // Legacy input (FlexibleScrollRect): buttons read the Input System mouse (0 left, 1 right); no wheel turns.
     public static class Input
     {
-        public static bool GetMouseButtonUp(int button) => false;
+        public static bool GetMouseButtonUp(int button) => button switch
+        {
+            0 => InputSystem.Mouse.current.leftButton.wasReleasedThisFrame,
+            1 => InputSystem.Mouse.current.rightButton.wasReleasedThisFrame,
+            _ => false
+        };
         public static Vector2 mouseScrollDelta => Vector2.zero;
     }
 
-    public class YieldInstruction { }
-
-    public class AsyncOperation : YieldInstruction
+    public class AsyncOperation
     {
         private Action<AsyncOperation> _completed;
         public bool isDone { get; private set; }
@@ -426,10 +420,10 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeReference : Attribute { }
     [AttributeUsage(AttributeTargets.Field, Inherited = true)] public abstract class PropertyAttribute : Attribute { }
-    public class HeaderAttribute : PropertyAttribute { public readonly string header; public HeaderAttribute(string header) { this.header = header; } }
-    public sealed class TooltipAttribute : PropertyAttribute { public readonly string tooltip; public TooltipAttribute(string tooltip) { this.tooltip = tooltip; } }
-    public sealed class RangeAttribute : PropertyAttribute { public readonly float min, max; public RangeAttribute(float min, float max) { this.min = min; this.max = max; } }
-    public sealed class MinAttribute : PropertyAttribute { public readonly float min; public MinAttribute(float min) { this.min = min; } }
+    public class HeaderAttribute : PropertyAttribute { public HeaderAttribute(string header) { } }
+    public sealed class TooltipAttribute : PropertyAttribute { public TooltipAttribute(string tooltip) { } }
+    public sealed class RangeAttribute : PropertyAttribute { public RangeAttribute(float min, float max) { } }
+    public sealed class MinAttribute : PropertyAttribute { public MinAttribute(float min) { } }
     public sealed class TextAreaAttribute : PropertyAttribute { }
     [AttributeUsage(AttributeTargets.Class)] public sealed class CreateAssetMenuAttribute : Attribute { public string menuName { get; set; } }
     [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)] public sealed class ContextMenu : Attribute { public ContextMenu(string itemName) { } }
@@ -438,9 +432,7 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
-        public Type m_Type0, m_Type1, m_Type2;
+        public Type m_Type0;
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; m_Type2 = requiredComponent3; }
     }
 }
