@@ -168,6 +168,11 @@ public static class Program
         var k = Enumerable.Range(1, Math.Max(1, words.Length - 1)).FirstOrDefault(n =>
             TryPoint(string.Join(' ', words.Take(n)), out from) && TryPoint(string.Join(' ', words.Skip(n)), out to));
         if (k == 0) throw new ArgumentException("drag what onto what? " + rest);
+        Drag(from, to);
+    }
+
+    public static void Drag(Vector2 from, Vector2 to)
+    {
         var mouse = Mouse.current;
         mouse.MoveTo(from); Engine.Frame();
         mouse.leftButton.Press(); Engine.Run(0.2f);
@@ -190,7 +195,7 @@ public static class Program
         catch (ArgumentException) { point = default; return false; }
     }
 
-    static Vector2 ScreenPoint(GameObject target)
+    public static Vector2 ScreenPoint(GameObject target)
     {
         var input = UnityEngine.Object.FindFirstObjectByType<CardInputService>();
         var camera = input != null

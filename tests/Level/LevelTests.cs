@@ -53,23 +53,9 @@ public class LevelTests
         Assert.True(Engine.RunUntil(() => Level<CombatClockService>().Flowing));
     }
 
-    static Vector2 Screen(Component c)
-    {
-        var input = Object.FindFirstObjectByType<CardInputService>();
-        return ((Camera)typeof(CardInputService).GetField("raycastCamera", Private).GetValue(input)).WorldToScreenPoint(c.transform.position);
-    }
+    static Vector2 Screen(Component c) => Program.ScreenPoint(c.gameObject);
 
-    static void Drag(Component card, Vector2 to)
-    {
-        var from = Screen(card);
-        var mouse = Mouse.current;
-        mouse.MoveTo(from); Engine.Frame();
-        mouse.leftButton.Press(); Engine.Run(0.2f);
-        // The drag starts from the card under the pointer once it moves, as a hand moves a few pixels first.
-        mouse.MoveTo(from + new Vector2(0, 2)); Engine.Frame();
-        for (var i = 1; i <= 10; i++) { mouse.MoveTo(from + (to - from) * (i / 10f)); Engine.Frame(); }
-        mouse.leftButton.Release(); Engine.Run(0.5f);
-    }
+    static void Drag(Component card, Vector2 to) => Program.Drag(Screen(card), to);
 
     static void Tap(Component card)
     {
