@@ -37,7 +37,7 @@ namespace Tests.DI
 
     public class SyncOnly { [Inject] public Service Service; }
 
-    public class Poolable : IPoolable
+    public class Poolable : Tracked, IPoolable
     {
         [Inject] public Service Service;
         public int Gets, Releases;
@@ -164,6 +164,10 @@ namespace Tests.DI
             Engine.Wait(rootInstaller.InitializeAsync());
             Engine.Wait(sceneInit);
             Assert.Same(rootInstaller.DependencyContainer.Get<Service>(), scene.DependencyContainer.Get<Consumer>().Service);
+
+            // Two fallbacks offering one type: the first keeps it.
+            IDependencyContainer level = Build(i => { i.AddFallback(rootInstaller); i.AddFallback(scene); });
+            Assert.Same(rootInstaller.DependencyContainer.Get<Service>(), level.Get<Consumer>().Service);
         }
 
         [Fact]
@@ -188,7 +192,7 @@ namespace Tests.DI
         [Fact]
         public void FactoriesAndPools()
         {
-            IDependencyContainer c = Build(i => { i.Bind<Service>(); i.BindFactory<SyncOnly>(); i.BindFactoryAndPool<Poolable>(); });
+            IDependencyContainer c = Build(i => { i.Bind<Service>(); i.BindFactory<SyncOnly>(); i.BindFactoryAndPool<Poolable>(); }, out TestInstaller installer);
             SyncOnly made = c.Get<IFactory<SyncOnly>>().CreateSync();
             Assert.Same(c.Get<Service>(), made.Service);
             Assert.NotSame(made, c.Get<IFactory<SyncOnly>>().CreateSync());
@@ -201,6 +205,9 @@ namespace Tests.DI
             Assert.Same(first, pool.Get());
             Assert.Equal((2, 1), (first.Gets, first.Releases));
             Assert.Equal(2, gotten.Count);
+            pool.Release(first);
+            installer.Dispose();
+            Assert.True(first.Disposed);
         }
 
         [Fact]
@@ -232,7 +239,10 @@ namespace Tests.DI
             Assert.Contains("Found a cycle", log);
             Assert.Contains("boom", log);
             Assert.False(installer.DependencyContainer.TryGet(out NeedsA _));
-            Assert.Matches("Missing provider for dependency: .*IOther", Log(() => Build(i => i.Bind<Service>().FromMethod<IOther>(_ => new Service(), true))));
+            // A missing provider is logged and the bindings after it are still built in order.
+            IDependencyContainer rest = null;
+            Assert.Matches("Missing provider for dependency: .*IOther", Log(() => rest = Build(i => { i.Bind<Tracked>().FromMethod<IOther>(_ => new Tracked(), true); i.Bind<Consumer>(); i.Bind<Service>(); })));
+            Assert.Same(rest.Get<Service>(), rest.Get<Consumer>().Service);
         }
 
         [Fact]

@@ -11,7 +11,7 @@ namespace Norvatia.DI.Pooling
     /// Pool whose new items come from the injected factory; OnGet and OnRelease are called for
     /// items that implement IPoolable.
     /// </summary>
-    class InjectingPool<T> : IPool<T> where T : class
+    class InjectingPool<T> : IPool<T>, IDisposable where T : class
     {
         /// <summary>
         /// Must be injected before the first Get, because CreateFunc reads it.

@@ -164,13 +164,18 @@ namespace Norvatia.DI.Implementation.Services
         /// <param name="existingBindings"> Bindings to check against </param>
         private IReadOnlyCollection<Models.Binding> CreateFromFallbackInstallers(IEnumerable<IInstaller> fallbackInstallers, IReadOnlyCollection<Models.Binding> existingBindings)
         {
-            return fallbackInstallers.SelectMany(fallbackInstaller => CreateFromFallbackInstaller(fallbackInstaller, existingBindings)).ToList();
+            var bindings = new List<Models.Binding>();
+            foreach (var fallbackInstaller in fallbackInstallers)
+            {
+                bindings.AddRange(CreateFromFallbackInstaller(fallbackInstaller, existingBindings.Concat(bindings).ToList()));
+            }
+
+            return bindings;
         }
 
         private IReadOnlyCollection<Models.Binding> CreateFromFallbackInstaller(IInstaller fallbackInstaller, IReadOnlyCollection<Models.Binding> existingBindings)
         {
-            // Includes types from fallback bindings made earlier in the same call only if they
-            // were passed in, so two fallbacks offering one type both add it.
+            // The existing bindings include those of earlier fallbacks, so a type offered twice is added once.
             var existingBindingTypes = existingBindings.SelectMany(binding => binding.ProvidedTypes);
             var providedTypes = fallbackInstaller.DependencyContainer.GetProvidedTypes().Except(existingBindingTypes).ToList();
             

@@ -26,8 +26,7 @@ namespace Norvatia.DI.Implementation.Services
             {
                 foreach (var type in binding.ProvidedTypes)
                 {
-                    // Add throws on a type provided twice, which catches bindings that clash after
-                    // fallbacks are merged.
+                    // Add throws on a type provided twice; the collection gives each type to one binding.
                     typeProviderMap.Add(type, binding);
                 }
             }
@@ -44,9 +43,6 @@ namespace Norvatia.DI.Implementation.Services
                     {
                         Logger.LogError($"Missing provider for dependency: {dependencyType.Name} ({dependencyType})" +
                                         $"\nto binding: {dependantBinding.DisplayName}");
-                        // Stops at the first missing provider and returns a graph missing the rest
-                        // of the edges, without throwing.
-                        return dependencyGraph;
                     }
                 }
             }
