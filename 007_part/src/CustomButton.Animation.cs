@@ -44,6 +44,7 @@ public partial class CustomButton
 
         float opacity = isHover ? hoverOverlayOpacity : pressOverlayOpacity;
         Color color = isHover ? hoverOverlayColor : pressOverlayColor;
+        if (flags.HasFlag(ButtonAnimationFlags.Overlay)) color.a = opacity;
         for (int i = 0; overlays != null && i < overlays.Count; i++)
         {
             if (overlays[i] == null) continue;

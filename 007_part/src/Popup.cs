@@ -72,6 +72,7 @@ public class Popup : MonoBehaviour
         // afterwards.
         _finishClosing.Kill();
         canvasGroup.DOKill();
+        canvasGroup.alpha = 1;
         switch (OpeningType)
         {
             case OpeningType.Fade:
@@ -160,21 +161,21 @@ public class Popup : MonoBehaviour
         
         canvasGroup.DOFade(0, DisappearingDuration).SetUpdate(true);
         _finishClosing.Kill();
-        // Root is hidden only after the fade ends; alpha is then faded back to 1 so the next Open
-        // starts visible.
+        // Root is hidden only after the fade ends, and alpha is faded back to 1; Open sets alpha to 1
+        // itself, since it kills these tweens.
         _finishClosing = DOVirtual.DelayedCall(DisappearingDuration, () =>
         {
             canvasGroup.DOFade(1,DisappearingDuration).SetUpdate(true);
             root.SetActive(false);
         }).SetUpdate(true);
 
-        // Runs one queued open per close, taking the head first. Because the callback runs before
-        // RemoveAt, an action that closes another pop-up re-enters here while it is still at index
-        // 0.
+        // Runs one queued open per close, taking the head first. It is removed before it runs, so
+        // an action that closes another pop-up runs the next one.
         if (_openQueue.Count > 0)
         {
-            _openQueue[0].Invoke();
+            Action next = _openQueue[0];
             _openQueue.RemoveAt(0);
+            next.Invoke();
         }
     }
     

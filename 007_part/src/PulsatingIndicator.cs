@@ -33,9 +33,7 @@ public class PulsatingIndicator : MonoBehaviour
         }
         else
         {
-            // Kills the sequence rather than pausing it, so a later Activate(true) cannot restart
-            // the loop.
-            _loop.Kill(false);
+            _loop.Pause();
         }
     }
 }

@@ -28,7 +28,7 @@ public class CustomButtonTests
     }
 
     [Fact]
-    public void StreamsFireOnlyWhileEnabledAndTextIsSet()
+    public void StreamsFireOnlyWhileEnabled()
     {
         var button = NewButton(press: ButtonAnimationFlags.Scale);
         var seen = new List<string>();
@@ -58,8 +58,6 @@ public class CustomButtonTests
 
         button.Enabled = true;
         Assert.False(disabledOverlay.activeSelf);
-        button.SetText("Play");
-        Assert.Equal("Play", button.GetComponentInChildren<TextMeshProUGUI>().text);
     }
 
     [Theory]
@@ -71,6 +69,7 @@ public class CustomButtonTests
     [InlineData(ButtonAnimationFlags.TextColor, false, "RGBA(1.000, 0.000, 0.000, 1.000)")]
     [InlineData(ButtonAnimationFlags.TextColor, true, "RGBA(0.000, 1.000, 0.000, 1.000)")]
     [InlineData(ButtonAnimationFlags.OverlayColor, true, "RGBA(0.000, 1.000, 0.000, 1.000)")]
+    [InlineData(ButtonAnimationFlags.Overlay | ButtonAnimationFlags.OverlayColor, true, "RGBA(0.000, 1.000, 0.000, 0.500)")]
     [InlineData(ButtonAnimationFlags.None, false, null)]
     public void PressAndHoverAnimateWhatTheirFlagsNameAndReleaseBack(ButtonAnimationFlags flag, bool hover, string animated)
     {

@@ -54,6 +54,12 @@ public class PopupTests
 
         popup.Close();
         Assert.False(popup.IsOpen || Popup.IsAnyPopupOpened);
+        // Reopened while still closing, it ends fully shown again.
+        Engine.Run(0.1f);
+        popup.Open();
+        Engine.Run(0.5f);
+        Assert.Equal("", Moving());
+        popup.Close();
         Engine.Run(0.5f);
         Assert.False(root.activeSelf || darkBG.activeSelf);
     }
@@ -76,5 +82,15 @@ public class PopupTests
         second.Close();
         third.Close();
         Assert.False(Popup.IsAnyPopupOpened);
+
+        // A queued action that closes another pop-up runs once, and that close opens the next in the queue.
+        var runs = 0;
+        first.Open();
+        second.Open();
+        Popup.OpenOrAddToQueue(() => { runs++; if (second.IsOpen) second.Close(); });
+        Popup.OpenOrAddToQueue(third.Open);
+        first.Close();
+        Assert.Equal(1, runs);
+        Assert.True(third.IsOpen);
     }
 }

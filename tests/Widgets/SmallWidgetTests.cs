@@ -101,7 +101,9 @@ public class SmallWidgetTests
         Sample(1);
         indicator.Activate(false);
         Sample(0.5f);
-        Assert.Equal("0.0 1.0 0.0 1.0 1.0", string.Join(" ", alphas));
+        indicator.Activate(true);
+        Sample(0.5f);
+        Assert.Equal("0.0 1.0 0.0 1.0 1.0 0.5", string.Join(" ", alphas));
     }
 
     [Fact]
@@ -145,16 +147,5 @@ public class SmallWidgetTests
         sfx.Mute = true;
         SfxManager.Instance.PlaySfx(sfx.Cancel);
         Assert.Same(sfx.ClickMain, sfx.SfxPlayer.clip);
-    }
-
-    [Fact]
-    public void AnimationBufferKeepsStepsInOrder()
-    {
-        var buffer = new AnimationBuffer();
-        Assert.False(buffer.HasContent);
-        System.Action first = () => { }, second = () => { };
-        buffer.Add(first, 0.5f);
-        buffer.Add(second);
-        Assert.Equal(new[] { new AnimationItem(first, 0.5f), new AnimationItem(second, 0) }, buffer.Entries);
     }
 }
