@@ -70,8 +70,9 @@ public class LevelTests
     public void ALevelStartedFromTheMenuShowsBoardEnemyGoalAndMulliganThenCombatBegins()
     {
         Boot();
-        foreach (var name in new[] { "startGameButton", "The Hollow Court", "The Awakening", "playButton", "Deck 1" }) Click(name);
-        Assert.True(Engine.RunUntil(() => Program.Screen().Contains("contentText: Collect the 3 ritual stones.")));
+        Root<GameState>().CompletedLevels.Add("tutorial");
+        foreach (var name in new[] { "startGameButton", "The Hollow Court", "The Hollow King", "playButton", "Deck 1" }) Click(name);
+        Assert.True(Engine.RunUntil(() => Program.Screen().Contains("contentText: Deal 40 damage to the Hollow King.")));
         Assert.Equal(15, Object.FindObjectsByType<HexTileView>(FindObjectsSortMode.None).Length);
         Assert.True(View(State.EnemyCard).gameObject.activeInHierarchy);
         Assert.False(Level<CombatClockService>().Flowing);
@@ -367,5 +368,31 @@ public class LevelTests
         Engine.Run(3);
         Assert.True(State.Mana > mana);
         Assert.False(State.EnemyClockSuspended);
+    }
+
+    [Fact]
+    public void TheTutorialLevelChosenFromTheChapterRunsAsTheTutorial()
+    {
+        Boot();
+        foreach (var name in new[] { "startGameButton", "The Hollow Court", "The Awakening", "playButton", "Deck 1" }) Click(name);
+        InHand("player");
+        Assert.True(State.IsTutorial);
+        Assert.Equal(Root<GameConfig>().TutorialDialogue.Intro, Bubble());
+    }
+
+    [Fact]
+    public void LeavingTheTutorialBeforeItGoesLiveOffersNoContinueNorAfterAQuitAndANewStart()
+    {
+        var save = System.IO.Directory.CreateTempSubdirectory().FullName;
+        Boot(() => Engine.PersistentDataPath = save);
+        Click("tutorialButton");
+        InHand("player");
+        Program.Run("key escape");
+        Click("Return to Main Menu");
+        Assert.True(Engine.RunUntil(InMenu));
+        Assert.DoesNotContain("continueButton", Program.Screen());
+        Program.Run("quit");
+        Boot(() => Engine.PersistentDataPath = save);
+        Assert.DoesNotContain("continueButton", Program.Screen());
     }
 }

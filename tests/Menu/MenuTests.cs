@@ -65,11 +65,8 @@ public class MenuTests
         Engine.Pause(true);
 
         Boot(save);
-        Assert.Contains("continueButton", Screen);
+        Assert.DoesNotContain("continueButton", Screen);
         Assert.Contains("Absorb", Screen);
-        Click("continueButton");
-        Assert.True(Engine.RunUntil(() => Get<LevelService>().IsResuming));
-        Assert.Equal("tutorial", Get<LevelState>().LevelId);
     }
 
     [Fact]

@@ -131,8 +131,9 @@ public class LevelState
     [JsonIgnore]
     public WinCondition WinCondition => CurrentLevel?.WinCondition;
 
+    // A tutorial that has not gone live is not resumable: its script starts only with the level's start.
     [JsonIgnore]
-    public bool HasOngoingLevel => IsInProgress && !string.IsNullOrEmpty(LevelId);
+    public bool HasOngoingLevel => IsInProgress && !IsTutorial && !string.IsNullOrEmpty(LevelId);
 
     [JsonIgnore]
     public GameConfig Config => _gameConfig;

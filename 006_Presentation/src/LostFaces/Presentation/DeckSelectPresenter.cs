@@ -14,6 +14,7 @@ namespace LostFaces.Presentation
         [Inject] private ListSelectPresenter _listSelect;
         [Inject] private PlayerDeckRepository _decks;
         [Inject] private GameTransitions _gameTransitions;
+        [Inject] private GameConfig _gameConfig;
 
         private readonly Subject<Unit> _onDismissed = new Subject<Unit>();
         public Observable<Unit> OnDismissed => _onDismissed;
@@ -33,7 +34,7 @@ namespace LostFaces.Presentation
         {
             // GameFlowService builds the level's deck from the selected one.
             _decks.Select(_decks.Decks[index]);
-            _gameTransitions.StartLevelAsync(level).Forget();
+            _gameTransitions.StartLevelAsync(level, isTutorial: level == _gameConfig.TutorialLevel).Forget();
         }
     }
 }
