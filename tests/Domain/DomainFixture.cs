@@ -2,47 +2,37 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using LostFaces;
+using System.Reflection;
+using Cysharp.Threading.Tasks;
 using LostFaces.Domain;
+using LostFaces.Infrastructure;
+using LostFaces.Presentation;
 using Norvatia.DI.Extensions;
-using Norvatia.DI.Installers;
 using R3;
 using StandIn;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace Tests.Domain
 {
-    // The domain services as BootstrapInstaller joins them: DomainInstaller, and the BuildConfig that AppInstaller binds.
-    public sealed class DomainRoot : Installer
-    {
-        protected override void Install()
-        {
-            SubInstall(new DomainInstaller());
-            Bind<BuildConfig>().FromResources("BuildConfig");
-        }
-    }
-
     [Collection("Engine")]
     public abstract class DomainTest : IDisposable
     {
         private static readonly string Shipped = Path.Combine(AppContext.BaseDirectory, "Resources");
         private readonly CompositeDisposable _subs = new();
-        private bool _combat;
-        protected DomainRoot Root;
         protected LevelState State;
         protected LevelService Levels;
         protected CommandExecutor Exec;
         protected CardService Cards;
         protected CombatTickService Tick;
         protected GameState Game;
-        protected OpenMulliganCommand Mulligan;
         protected readonly List<LevelResult> Ended = new();
 
         protected DomainTest()
         {
             Engine.ResourcesPath = Shipped;
-            Engine.Reset();
         }
 
         public void Dispose()
@@ -51,13 +41,17 @@ namespace Tests.Domain
             Engine.ResourcesPath = Shipped;
         }
 
-        protected T Get<T>() where T : class => Root.DependencyContainer.Get<T>();
+        protected T Get<T>() where T : class => Object.FindFirstObjectByType<BootstrapInstaller>().DependencyContainer.Get<T>();
         protected CardInstance Hero => State.PlayerCard;
         protected CardInstance Boss => State.EnemyCard;
 
-        /// <summary>Builds the container; extra assets (path, json) are written over a copy of Resources/.</summary>
+        /// <summary>The host's scenes with "App" loaded, up to the menu; extra assets (path, json) are written over a copy of Resources/.</summary>
         protected void Boot(params (string path, string json)[] extra)
         {
+            Engine.Reset();
+            // A fresh start of the program: no popup counted open from an earlier test.
+            typeof(Popup).GetField("_nbOpened", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0);
+            Popup._openQueue.Clear();
             if (extra.Length > 0)
             {
                 var dir = Path.Combine(Engine.PersistentDataPath, "Resources");
@@ -71,48 +65,35 @@ namespace Tests.Domain
                     File.WriteAllText(Path.Combine(dir, path + ".json"), json);
                 Engine.ResourcesPath = dir;
             }
-            Root = new DomainRoot();
-            Engine.Wait(Root.InitializeAsync());
+            Program.DefineScenes();
+            SceneManager.LoadSceneAsync("App", LoadSceneMode.Single);
+            Assert.True(Engine.RunUntil(() => SceneManager.GetSceneByName("Menu").IsValid()));
             State = Get<LevelState>();
             Levels = Get<LevelService>();
             Exec = Get<CommandExecutor>();
             Cards = Get<CardService>();
             Tick = Get<CombatTickService>();
             Game = Get<GameState>();
-            // As GameFlowService.OnLevelEnded does.
-            Levels.OnLevelEnded.Subscribe(r =>
-            {
-                Ended.Add(r);
-                State.MarkEnded();
-                Game.RecordLevelResult(State.LevelId, r);
-            }).AddTo(_subs);
-            Exec.Commands<OpenMulliganCommand>().Subscribe(m => Mulligan = m).AddTo(_subs);
-            // As CombatClockService does, every frame from BeginCombatCommand on.
-            Exec.Commands<BeginCombatCommand>().Subscribe(_ => _combat = true).AddTo(_subs);
-            Observable.EveryUpdate().Subscribe(_ =>
-            {
-                if (!_combat || !State.IsInProgress) return;
-                var dt = Time.deltaTime;
-                Tick.TickMana(dt);
-                Tick.TickCardTimers(dt);
-                Tick.TickScheduled(dt);
-                Tick.TickCorruption(dt);
-            }).AddTo(_subs);
+            Levels.OnLevelEnded.Subscribe(Ended.Add).AddTo(_subs);
         }
 
-        /// <summary>As GameFlowService.PrepareLevel then StartLevel: the tutorial keeps the deck's order.</summary>
+        /// <summary>The level started with this deck through GameTransitions, as the deck-select popup starts it; its goal shown.</summary>
         protected void Start(string levelId, bool tutorial, params string[] deck)
         {
-            var level = Get<LevelCatalog>().GetLevelById(levelId);
-            State.Reset(level, deck.Select(id => CardFactory.CreateInstance(Cards.GetCardById(id))), !tutorial, tutorial);
-            Levels.Start();
+            var ids = Get<PlayerDeckRepository>().Selected.CardIds;
+            ids.Clear();
+            ids.AddRange(deck);
+            Get<GameTransitions>().StartLevelAsync(Get<LevelCatalog>().GetLevelById(levelId), tutorial).Forget();
+            Assert.True(Engine.RunUntil(() => Program.Screen().Contains("button rightButton OK")));
         }
 
-        /// <summary>BeginPlay, then the mulligan answered as MulliganPresenter does.</summary>
-        protected void Begin(int replace = 0)
+        /// <summary>The goal acknowledged and the mulligan confirmed, every offered card replaced; the combat clock runs.</summary>
+        protected void Begin()
         {
-            Levels.BeginPlay();
-            Exec.EnqueueCommand(new ResolveMulliganCommand(Mulligan.Offered.Skip(replace).ToList(), Mulligan.Offered.Take(replace).ToList()));
+            Program.Run("click OK");
+            Assert.True(Engine.RunUntil(() => Object.FindFirstObjectByType<MulliganPopupView>().IsOpen));
+            Program.Run("click confirmButton");
+            Assert.True(Engine.RunUntil(() => State.CombatElapsedSeconds > 0));
         }
 
         protected CardInstance Give(string id)

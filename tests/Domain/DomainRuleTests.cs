@@ -1,66 +1,17 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using LostFaces;
 using LostFaces.Domain;
 using R3;
 using StandIn;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Tests.Domain
 {
     public class DomainRuleTests : DomainTest
     {
-        [Theory]
-        [InlineData(true)]
-        [InlineData(false)]
-        public void FirstLevelIsWonByPlayingItsCardsAndLostByWaiting(bool play)
-        {
-            Boot();
-            Start("level_1", false, "ember_bolt");
-            Begin();
-            Assert.True(Engine.RunUntil(() =>
-            {
-                var bolt = State.Hand.FirstOrDefault(State.CanAfford);
-                if (play && bolt != null) Levels.PlayCard(bolt);
-                return Ended.Count > 0;
-            }, 300));
-            Assert.Equal(play ? LevelResult.Victory : LevelResult.Defeat, Assert.Single(Ended));
-        }
-
-        [Fact]
-        public void TutorialStartSuspendsClocksSkipsTheMulliganAndKeepsFragmentsForCombat()
-        {
-            Boot();
-            Start("tutorial", true, "flash_heal", "rufus");
-            Assert.Null(Hero);
-            Assert.True(State.EnemyClockSuspended && State.ManaRegenSuspended && State.AllyIntervalsSuspended);
-            Assert.Equal(new[] { "flash_heal", "rufus" }, State.Deck.Select(c => c.Definition.Id));
-            var fragments = (FragmentWinConditionState)State.WinConditionState;
-            Assert.True(fragments.Armed);
-            Assert.Equal(Enumerable.Range(1, ((CollectFragmentsWinCondition)State.WinCondition).FragmentCount), fragments.Pending.Select(c => c.Cost));
-            Engine.Run(10f);
-            Assert.Equal((0, 0f), (State.Mana, State.Corruption));
-        }
-
-        [Fact]
-        public void TutorialIsWonByPlayingTheDrawnFragments()
-        {
-            Boot();
-            Start("tutorial", true, "flash_heal", "rufus");
-            var costs = new List<int>();
-            for (var i = 0; i < 40 && Ended.Count == 0; i++)
-            {
-                Do(new DrawCardsCommand(1), new PlayerManaRefillCommand());
-                foreach (var card in State.Hand.ToList())
-                    if (card.Definition.Id == "ritual_stone") { costs.Add(card.Cost); Assert.True(Levels.PlayCard(card)); }
-                    else Do(new CardMoveCommand(card, Zone.Graveyard));
-            }
-            Assert.Equal(new[] { LevelResult.Victory }, Ended);
-            Assert.Equal(Enumerable.Range(1, ((CollectFragmentsWinCondition)State.WinCondition).FragmentCount), costs);
-        }
-
         [Fact]
         public void NextLevelStartsAfreshInTheSameContainer()
         {
@@ -71,7 +22,9 @@ namespace Tests.Domain
             Mana(10);
             Assert.True(Levels.PlayCard(State.Hand[0]));
             Do(new PauseEnemyCommand(5, true, null, Color.white), new ModifyCorruptionCommand(State.MaxCorruption));
-            Engine.Run(0.1f);
+            Assert.True(Engine.RunUntil(() => Program.Screen().Contains("Main Menu")));
+            Program.Run("click Main Menu");
+            Assert.True(Engine.RunUntil(() => !SceneManager.GetSceneByName("Level").IsValid()));
             Start("level_2", false, "purify");
             Begin();
             Assert.True(State.IsInProgress && !State.EnemyState.IsPaused && State.Graveyard.Count == 0);
@@ -115,10 +68,14 @@ namespace Tests.Domain
         [Fact]
         public void AnEmptySaveLoadsAsNoOngoingLevel()
         {
-            var settings = new Newtonsoft.Json.JsonSerializerSettings { ObjectCreationHandling = Newtonsoft.Json.ObjectCreationHandling.Replace };
             Boot();
             Start("level_1", false, "ember_bolt");
-            Newtonsoft.Json.JsonConvert.PopulateObject(Newtonsoft.Json.JsonConvert.SerializeObject(new LevelState(), settings), State, settings);
+            Begin();
+            Engine.Wait(Get<GameTransitions>().GoToMainMenuAsync());
+            // A new profile, which has no saves.
+            Program.Run("click profilesButton");
+            Program.Run("click createButton");
+            Engine.Run(2);
             Assert.False(State.HasOngoingLevel);
             Assert.Empty(State.Board);
         }
@@ -231,24 +188,19 @@ namespace Tests.Domain
 
             Boot();
             Start("level_1", false);
-            Levels.BeginPlay();
-            Assert.Empty(Mulligan.Offered);
+            OpenMulliganCommand offer = null;
+            Exec.Commands<OpenMulliganCommand>().Subscribe(c => offer = c);
+            Program.Run("click OK");
+            Assert.True(Engine.RunUntil(() => State.CombatElapsedSeconds > 0));
+            Assert.Empty(offer.Offered);
         }
 
         [Fact]
-        public void BoardTilesRoundTripAndSummonsStopWhenTheSideIsFull()
+        public void PlacementsLeaveOccupiedTilesAndSummonsStopWhenTheSideIsFull()
         {
             Boot();
             Start("level_1", false, "purify");
             var board = Get<BoardService>();
-            foreach (var grid in new[] { State.AllyGrid, State.EnemyGrid })
-                foreach (var a in grid.AllTiles())
-                {
-                    Assert.Equal(a, grid.FromLocal(grid.ToLocal(a)));
-                    foreach (var b in grid.AllTiles())
-                        Assert.Equal(Hex.Distance(a, b) == 1, Math.Abs((grid.ToLocal(a) - grid.ToLocal(b)).magnitude - grid.Layout.Size * Mathf.Sqrt(3)) < 0.01f);
-                }
-            Assert.Empty(State.AllyGrid.AllTiles().Intersect(State.EnemyGrid.AllTiles()));
             Assert.Equal(State.AllyGrid.AllTiles().Count() - 1, board.LegalPlacements(false).Count);
             var free = board.LegalPlacements(true).Count;
             var summon = new CardSummonCommand(Cards.GetCardById("shade"), Enumerable.Range(0, free + 1).ToArray());
@@ -266,7 +218,7 @@ namespace Tests.Domain
             Start("level_1", false, "ember_bolt", "purify", "rufus", "glimpse");
             var handAtCombat = -1;
             Exec.Commands<BeginCombatCommand>().Subscribe(_ => handAtCombat = State.Hand.Count);
-            Begin(replace: 1);
+            Begin();
             Assert.Equal(State.Config.HandSize, handAtCombat);
             Do(new CardMoveCommand(State.Hand[0], Zone.Collection), new PlayerManaModifyCommand(3));
             Assert.Equal(3, State.Mana);

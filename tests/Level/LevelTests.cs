@@ -169,6 +169,15 @@ public class LevelTests
         Assert.False(State.EnemyState.IsPaused);
     }
 
+    [Fact]
+    public void TheHudCountsTheDamageDealtToTheBossAgainstTheGoal()
+    {
+        Begin("level_1");
+        Assert.Contains("progressText: 0/40", Program.Screen());
+        Exec(new CardDamageCommand(State.EnemyCard, 3, State.PlayerCard));
+        Assert.True(Engine.RunUntil(() => Program.Screen().Contains("progressText: 3/40"), 1));
+    }
+
     static bool InMenu() => SceneManager.GetSceneByName("Menu").IsValid() && !SceneManager.GetSceneByName("Level").IsValid();
 
     [Fact]
@@ -247,7 +256,9 @@ public class LevelTests
         Engine.Run(1);
         Assert.Equal(hand, State.Hand.Select(c => c.Definition.Id));
         Assert.Equal(hand.Count, Object.FindFirstObjectByType<HandView>().transform.childCount);
-        Assert.True(State.Corruption >= corruption);
+        // The tick timer carries over: the first tick lands one interval and its travel into combat.
+        Assert.True(Engine.RunUntil(() => State.CombatElapsedSeconds > State.Config.CorruptionTickIntervalSeconds + State.Config.ProjectileTravelSeconds + 0.1f));
+        Assert.Equal(corruption + State.Config.CorruptionTickAmount, State.Corruption);
         Assert.True(Level<CombatClockService>().Flowing);
     }
 
