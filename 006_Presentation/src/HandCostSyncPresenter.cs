@@ -64,8 +64,10 @@ public sealed class HandCostSyncPresenter: System.IDisposable
             }
 
             view.ModifyStatAnimation(CardStat.Cost, handCard.Cost, handCard.GetCostState());
-            // A channelling card never glows as playable, even if affordable.
-            view.UpdatePlayableGlow(_levelState.CanAfford(handCard) && !handCard.IsChannelling);
+            view.UpdatePlayableGlow(IsPlayable(handCard));
         }
     }
+
+    // A channelling card never glows as playable, even if affordable.
+    public bool IsPlayable(CardInstance card) => _levelState.CanAfford(card) && !card.IsChannelling;
 }

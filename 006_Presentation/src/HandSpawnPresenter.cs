@@ -14,7 +14,7 @@ using UnityEngine;
 public sealed class HandSpawnPresenter: System.IDisposable
 {
     [Inject] private CommandExecutor _commandExecutor;
-    [Inject] private LevelState _levelState;
+    [Inject] private HandCostSyncPresenter _costSync;
     [Inject] private CardViewsService _cardViews;
     [Inject] private HandView _handView;
     [Inject] private LaneAnimator _lanes;
@@ -75,9 +75,7 @@ public sealed class HandSpawnPresenter: System.IDisposable
                 // flourish.
                 view.SetBaseSorting("Hud", order: 1 + i);
                 view.AppearAnimation(i * 0.0125f, 0.0625f);
-                // Glow here checks only affordability; HandCostSyncPresenter later also applies
-                // the channelling rule.
-                view.UpdatePlayableGlow(_levelState.CanAfford(cards[i]));
+                view.UpdatePlayableGlow(_costSync.IsPlayable(cards[i]));
             }
         }, 0.25f);
 

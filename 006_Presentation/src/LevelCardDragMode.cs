@@ -306,7 +306,7 @@ public sealed class LevelCardDragMode : ICardDragMode
     private void ResolveCharacterDrop(CardDragController controller, CardInstance card)
     {
         // TryConsumePlacement runs first; if it fails, PlayCard is never called and the card
-        // returns to the hand.
+        // goes back where it came from.
         if (_boardView.TryConsumePlacement(out var hex) && _levelService.PlayCard(card, hex))
         {
             _boardView.Attach(controller.DraggedCard, _levelState.Board);
@@ -357,8 +357,8 @@ public sealed class LevelCardDragMode : ICardDragMode
     private void AttachDraggedToHand(CardDragController controller)
     {
         var hand = _levelState.Hand;
-        // Stays -1 when the card is no longer in the hand state; it is passed on to AttachToHand
-        // unchanged.
+        // Stays -1 when the card is no longer in the hand state, such as a board card; that card
+        // goes back to the board.
         var draggedIndex = -1;
         for (var i = 0; i < hand.Count; i++)
         {
@@ -367,6 +367,12 @@ public sealed class LevelCardDragMode : ICardDragMode
                 draggedIndex = i;
                 break;
             }
+        }
+
+        if (draggedIndex < 0)
+        {
+            _boardView.Attach(controller.DraggedCard, _levelState.Board);
+            return;
         }
 
         _handView.AttachToHand(

@@ -57,7 +57,7 @@ namespace Tests.Domain
         [InlineData("level_2", "survive", LevelResult.Victory, null)]
         [InlineData("level_3", "clear", LevelResult.Victory, null)]
         [InlineData("level_4", "cleanse", LevelResult.Victory, null)]
-        [InlineData("level_1", "boss", LevelResult.Defeat, LevelEndReason.EnemyDied)]
+        [InlineData("level_1", "boss", LevelResult.Victory, LevelEndReason.EnemyDied)]
         [InlineData("level_1", "corrupt", LevelResult.Defeat, LevelEndReason.CorruptionMaxed)]
         public void LevelEndIsReportedOnceForEachReason(string level, string how, LevelResult result, LevelEndReason? reason)
         {

@@ -406,4 +406,57 @@ public class LevelTests
         Boot(() => Engine.PersistentDataPath = save);
         Assert.DoesNotContain("continueButton", Program.Screen());
     }
+
+    [Fact]
+    public void HandAurasMultiplyAndARefusedPlayRecordsNoCost()
+    {
+        // No shipped card holds these auras: two cards that no deck holds are given them.
+        Begin("level_1", () =>
+        {
+            Resources.Load<LostFaces.CardDefinition>("Cards/ritual_stone").Aura = new ManaRegenSlowAura();
+            Resources.Load<LostFaces.CardDefinition>("Cards/crawler").Aura = new CostDecaySpeedAura { Multiplier = 2 };
+        });
+        Exec(new SetAllyIntervalsSuspendedCommand(true));
+        Give("ritual_stone"); Give("ritual_stone");
+        Exec(new PlayerManaModifyCommand(10)); Engine.Frame();
+        Exec(new PlayerManaModifyCommand(-State.Mana));
+        Engine.Run(9);
+        Assert.Equal(2, State.Mana);
+
+        Exec(new SetManaRegenSuspendedCommand(true));
+        var bolt = Give("ember_bolt");
+        var purify = Give("purify");
+        Engine.Run(2);
+        Exec(new PlayerManaModifyCommand(1 - State.Mana));
+        Drag(View(bolt), Screen(Tile(1001, -500)));
+        Drag(View(purify), Screen(Tile(1001, -500)));
+        Assert.Contains(purify, State.Hand);
+        Assert.Equal(1, State.LastPlayedCardCost);
+
+        Give("crawler"); Give("crawler");
+        var idol = Give("decaying_idol");
+        var cost = idol.Cost;
+        Engine.Run(0.75f);
+        Assert.Equal(cost - 1, idol.Cost);
+    }
+
+    static bool Glows(CardView view) => ((GameObject)typeof(CardView).GetField("playableGlowEffect", Private).GetValue(view)).activeSelf;
+
+    [Fact]
+    public void ABoardCardDroppedShortOrOffTheBoardGoesBackToItAndAChannellingCardJoinsTheHandUnlit()
+    {
+        Begin("level_1");
+        var you = View(State.PlayerCard);
+        Drag(you, Screen(you));
+        Assert.Equal(Zone.Board, you.CurrentZone);
+        Drag(you, Screen(Tile(1001, -500)));
+        Assert.Equal(Zone.Board, you.CurrentZone);
+        Assert.Contains(State.PlayerCard, State.Board);
+
+        Exec(new PlayerManaModifyCommand(10));
+        Engine.Run(1);
+        var storm = Give("gathering_storm");
+        Assert.False(Engine.RunUntil(() => Glows(View(storm)), 1));
+        Assert.True(Engine.RunUntil(() => Glows(View(storm)), 3));
+    }
 }

@@ -250,23 +250,23 @@ public sealed class LevelService
         var wasInHand = _levelState.Hand.Contains(card);
         if (wasInHand)
         {
-            _levelState.LastPlayedCardCost = card.Cost;
             if (card.Definition.CostType == CardCostType.Corruption)
             {
+                _levelState.LastPlayedCardCost = card.Cost;
                 // Corruption cost is never blocked by affordability; it is applied later, after
                 // the projectile travel delay.
                 _scheduler.Schedule(new ModifyCorruptionCommand(card.Cost, card), _gameConfig.ProjectileTravelSeconds);
             }
             else
             {
-                // Mana is checked before anything is charged, so a refusal leaves state unchanged
-                // apart from the cost recorded just above.
+                // Mana is checked before anything is charged, so a refusal leaves state unchanged.
                 if (_levelState.Mana < card.Cost)
                 {
                     _onNotEnoughMana.OnNext(card);
                     return false;
                 }
 
+                _levelState.LastPlayedCardCost = card.Cost;
                 EnqueueCommand(new PlayerManaModifyCommand(-card.Cost));
             }
 
@@ -336,9 +336,9 @@ public sealed class LevelService
         }
         else if (_levelState.IsEnemyDead)
         {
-            // Enemy death is reported as a defeat with its own reason.
+            // Enemy death is a victory; its reason is recorded too.
             DefeatReason = LevelEndReason.EnemyDied;
-            _onLevelEnded.OnNext(LevelResult.Defeat);
+            _onLevelEnded.OnNext(LevelResult.Victory);
         }
         else if (_levelState.Corruption >= _levelState.MaxCorruption)
         {

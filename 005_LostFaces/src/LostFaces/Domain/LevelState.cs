@@ -48,7 +48,7 @@ public class LevelState
             var multiplier = 1f;
             foreach (var card in _hand)
                 if (card.Definition.Aura is ManaRegenSlowAura slow)
-                    multiplier = Mathf.Max(multiplier, slow.Multiplier);
+                    multiplier *= slow.Multiplier;
             return multiplier;
         }
     }
@@ -59,7 +59,7 @@ public class LevelState
         get
         {
             var multiplier = 1f;
-            foreach (var card in _board)
+            foreach (var card in _hand)
                 if (card.Definition.Aura is CostDecaySpeedAura decay)
                     multiplier *= decay.Multiplier;
             return multiplier;
