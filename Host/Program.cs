@@ -25,9 +25,12 @@ public static class Program
         foreach (var line in args) Run(line);
         SceneManager.LoadSceneAsync("App", LoadSceneMode.Single);
         Engine.Run(4);
-        Console.WriteLine("ready (wait <s>, click <name>, drag <a> <b|x y>, move <a|x y>, key <key>, gui <label>, type <text>, screen, online, pause, quit)");
+        Console.WriteLine("ready (wait <s>, click <name>, drag <a> <b|x y>, move <a|x y>, press <a|x y>, release, key <key>, gui <label>, type <text>, screen, online, pause, quit)");
+        // The game's own quit (Application.Quit) ends the program, as it ends the player.
+        var quit = false;
+        UnityEngine.Application.quitting += () => quit = true;
         string input;
-        while ((input = Console.ReadLine()) != null)
+        while (!quit && (input = Console.ReadLine()) != null)
         {
             if (!Run(input.Trim())) break;
         }
@@ -48,8 +51,16 @@ public static class Program
         Engine.DefineScene("Menu", () =>
         {
             View<MainMenuView>();
-            View<PreLevelPopup>();
-            View<DeckEditorPopup>();
+            var preLevel = View<PreLevelPopup>();
+            var editor = View<DeckEditorPopup>();
+            // The card lists lay out their cells as the scene's layout groups do: the deck editor's palette on the left,
+            // its deck on the right.
+            foreach (var (owner, name, x) in new (Component, string, float)[] { (preLevel, "cardsRoot", -4), (editor, "paletteRoot", -8), (editor, "deckRoot", 1) })
+            {
+                var list = (Transform)Field(owner, name);
+                list.position = new Vector3(x, 3, 0);
+                list.gameObject.AddComponent<CellRows>();
+            }
         });
         Engine.DefineScene("Level", () =>
         {
@@ -63,11 +74,12 @@ public static class Program
                          typeof(OverlayView), typeof(DeckOverlayView), typeof(LevelSettingsPopup), typeof(DiscoverPopupView),
                          typeof(MulliganPopupView), typeof(TutorialBubbleSpawner) })
                 typeof(Program).GetMethod(nameof(View)).MakeGenericMethod(t).Invoke(null, null);
-            // The layout of the scene: the enemy board above the player's, the hand at the bottom.
+            // The layout of the scene: the enemy board above the player's, apart, the hand at the bottom.
             var board = UnityEngine.Object.FindFirstObjectByType<HexBoardView>();
             Transform Tiles(string side) => (Transform)typeof(HexBoardView).GetField(side, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(board);
             Tiles("allyTilesRoot").position = new Vector3(0, -2, 0);
             Tiles("enemyTilesRoot").position = new Vector3(0, 1.5f, 0);
+            Tiles("allyTilesRoot").localScale = Tiles("enemyTilesRoot").localScale = new Vector3(0.6f, 0.6f, 1);
             UnityEngine.Object.FindFirstObjectByType<HandView>().transform.position = new Vector3(0, -4.2f, 0);
             // The card prefab holds its colliders on the card's own object.
             var card = (CardView)Field(UnityEngine.Object.FindFirstObjectByType<CardViewsService>(), "cardPrefab");
@@ -133,9 +145,9 @@ public static class Program
                 case "wait": Engine.Run(float.Parse(rest, CultureInfo.InvariantCulture)); break;
                 case "click": StandIn.Pointer.Click(Find(rest)); Engine.Run(0.5f); break;
                 case "drag": Drag(rest); break;
-                case "move":
-                    Mouse.current.MoveTo(TryPoint(rest, out var to) ? to : throw new ArgumentException("move where? " + rest));
-                    Engine.Run(0.5f); break;
+                case "move": Move(Point(rest)); Engine.Run(0.5f); break;
+                case "press": Press(Point(rest)); break;
+                case "release": Release(); break;
                 case "key":
                     Keyboard.current[rest].Press(); Engine.Frame();
                     Keyboard.current[rest].Release(); Engine.Run(0.5f); break;
@@ -173,14 +185,34 @@ public static class Program
 
     public static void Drag(Vector2 from, Vector2 to)
     {
+        Press(from);
+        Move(to);
+        Release();
+    }
+
+    static void Press(Vector2 at)
+    {
+        Mouse.current.MoveTo(at); Engine.Frame();
+        Mouse.current.leftButton.Press(); Engine.Run(0.2f);
+    }
+
+    /// <summary>
+    /// Moves the mouse in steps; a held press drags the card under it once it moves, as a hand moves a few pixels first.
+    /// </summary>
+    static void Move(Vector2 to)
+    {
         var mouse = Mouse.current;
-        mouse.MoveTo(from); Engine.Frame();
-        mouse.leftButton.Press(); Engine.Run(0.2f);
-        // The drag takes the card under the pointer once it moves, as a hand moves a few pixels first.
+        var from = mouse.position.ReadValue();
         mouse.MoveTo(from + new Vector2(0, 2)); Engine.Frame();
         for (var i = 1; i <= 10; i++) { mouse.MoveTo(from + (to - from) * (i / 10f)); Engine.Frame(); }
-        mouse.leftButton.Release(); Engine.Run(0.5f);
     }
+
+    static void Release()
+    {
+        Mouse.current.leftButton.Release(); Engine.Run(0.5f);
+    }
+
+    static Vector2 Point(string name) => TryPoint(name, out var point) ? point : throw new ArgumentException("where? " + name);
 
     static bool TryPoint(string name, out Vector2 point)
     {
@@ -278,5 +310,18 @@ public static class Program
         }
         if (Gui.Drawn.Count > 0) text.AppendLine("[GUI] " + string.Join(" ", Gui.Drawn));
         return text.ToString();
+    }
+}
+
+/// <summary>
+/// A card list's layout group: its active cells in rows of seven, a cell apart.
+/// </summary>
+public sealed class CellRows : MonoBehaviour
+{
+    void LateUpdate()
+    {
+        var i = 0;
+        foreach (Transform cell in transform)
+            if (cell.gameObject.activeSelf) { cell.localPosition = new Vector3(i % 7 * 1.2f, -(i / 7) * 1.2f, 0); i++; }
     }
 }

@@ -115,6 +115,8 @@ public class LevelTests
         Engine.Run(2);
         Assert.All(new[] { rufus, bolt, heal, sweep }, c => Assert.Equal(hand, View(c).transform.parent));
 
+        Drag(View(rufus), Screen(Tile(1001, -500)));
+        Assert.Contains(rufus, State.Hand);
         Drag(View(rufus), Screen(Tile(1, 1)));
         Assert.Contains(rufus, State.Board);
         Assert.Equal(new Hex(1, 1), rufus.State.BoardHex);
