@@ -1,4 +1,5 @@
 using System.Linq;
+using Cysharp.Threading.Tasks;
 using LostFaces.Domain;
 using LostFaces.Infrastructure;
 using LostFaces.Presentation;
@@ -58,15 +59,17 @@ public class MenuTests
         Click("quitButton");
         Assert.True(quit);
 
-        Click("tutorialButton");
+        Get<GameTransitions>().StartLevelAsync(Get<LevelCatalog>().GetLevelById("level_1")).Forget();
         Assert.True(Engine.RunUntil(() => SceneManager.GetSceneByName("Level").IsValid()));
-        Assert.True(Get<LevelState>().IsTutorial);
         Get<GameState>().HasPendingCorruptionChoice = true;
         Engine.Pause(true);
 
         Boot(save);
-        Assert.DoesNotContain("continueButton", Screen);
+        Assert.Contains("continueButton", Screen);
         Assert.Contains("Absorb", Screen);
+        Click("continueButton");
+        Assert.True(Engine.RunUntil(() => Get<LevelService>().IsResuming));
+        Assert.Equal("level_1", Get<LevelState>().LevelId);
     }
 
     [Fact]
