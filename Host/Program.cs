@@ -197,14 +197,16 @@ public static class Program
     }
 
     /// <summary>
-    /// Moves the mouse in steps; a held press drags the card under it once it moves, as a hand moves a few pixels first.
+    /// Moves the mouse in steps of at most 16 pixels, so that it leaves one card before it enters the next, as a hand
+    /// does; a held press drags the card under it once it moves, as a hand moves a few pixels first.
     /// </summary>
     static void Move(Vector2 to)
     {
         var mouse = Mouse.current;
         var from = mouse.position.ReadValue();
+        var steps = Mathf.Max(10, Mathf.CeilToInt(Vector2.Distance(from, to) / 16));
         mouse.MoveTo(from + new Vector2(0, 2)); Engine.Frame();
-        for (var i = 1; i <= 10; i++) { mouse.MoveTo(from + (to - from) * (i / 10f)); Engine.Frame(); }
+        for (var i = 1; i <= steps; i++) { mouse.MoveTo(from + (to - from) * ((float)i / steps)); Engine.Frame(); }
     }
 
     static void Release()

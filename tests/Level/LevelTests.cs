@@ -117,6 +117,7 @@ public class LevelTests
 
         Drag(View(rufus), Screen(Tile(1001, -500)));
         Assert.Contains(rufus, State.Hand);
+        Engine.Run(1);
         Drag(View(rufus), Screen(Tile(1, 1)));
         Assert.Contains(rufus, State.Board);
         Assert.Equal(new Hex(1, 1), rufus.State.BoardHex);
