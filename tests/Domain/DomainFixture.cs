@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Cysharp.Threading.Tasks;
 using LostFaces.Domain;
 using LostFaces.Infrastructure;
@@ -11,7 +10,6 @@ using Norvatia.DI.Extensions;
 using R3;
 using StandIn;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -48,12 +46,9 @@ namespace Tests.Domain
         /// <summary>The host's scenes with "App" loaded, up to the menu; extra assets (path, json) are written over a copy of Resources/.</summary>
         protected void Boot(params (string path, string json)[] extra)
         {
-            Engine.Reset();
-            // A fresh start of the program: no popup counted open from an earlier test.
-            typeof(Popup).GetField("_nbOpened", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0);
-            Popup._openQueue.Clear();
-            if (extra.Length > 0)
+            LevelTests.Boot(() =>
             {
+                if (extra.Length == 0) return;
                 var dir = Path.Combine(Engine.PersistentDataPath, "Resources");
                 foreach (var f in Directory.GetFiles(Shipped, "*", SearchOption.AllDirectories))
                 {
@@ -64,10 +59,7 @@ namespace Tests.Domain
                 foreach (var (path, json) in extra)
                     File.WriteAllText(Path.Combine(dir, path + ".json"), json);
                 Engine.ResourcesPath = dir;
-            }
-            Program.DefineScenes();
-            SceneManager.LoadSceneAsync("App", LoadSceneMode.Single);
-            Assert.True(Engine.RunUntil(() => SceneManager.GetSceneByName("Menu").IsValid()));
+            });
             State = Get<LevelState>();
             Levels = Get<LevelService>();
             Exec = Get<CommandExecutor>();

@@ -18,7 +18,7 @@ public class LevelTests
     const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
 
     // The host's scenes with "App" loaded, up to the menu.
-    static void Boot(System.Action setup = null)
+    internal static void Boot(System.Action setup = null)
     {
         Engine.Reset();
         // A fresh start of the program: no popup counted open from an earlier test.
