@@ -75,5 +75,5 @@ public class CardAddToHandCommand : IGameCommand
         };
     }
 
-    public override string ToString() => $"{GetType().Name} of {Copies} {CardDefinition.DisplayName}";
+    public override string ToString() => $"{GetType().Name} of {Copies} {CardDefinition?.DisplayName}";
 }

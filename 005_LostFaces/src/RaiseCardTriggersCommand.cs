@@ -81,7 +81,7 @@ public class RaiseCardSelfTriggerCommand : IGameCommand
         // cards run OnDied abilities three times.
         var passes = 1;
         if (Kind == SelfTrigger.OnDied)
-            passes += ctx.State.Board.Count(c => c.Definition.Aura is AdditionalOnDeathTriggerAura);
+            passes += ctx.State.Board.Count(c => c != null && c.Definition.Aura is AdditionalOnDeathTriggerAura);
 
         for (var pass = 0; pass < passes; ++pass)
         {

@@ -20,8 +20,8 @@ public class RaiseCardReactiveTriggerCommand : IGameCommand
 
     public void Execute(CommandContext ctx)
     {
-        // A card never reacts to its own action, and dead cards do not observe.
-        if (Card == null || ReferenceEquals(Card, Actor) || Card.IsDead) return;
+        // A card never reacts to its own action, and dead cards observe only from the graveyard.
+        if (Card == null || ReferenceEquals(Card, Actor) || (Card.IsDead && ctx.State.GetZoneOf(Card) != Zone.Graveyard)) return;
         var zone = ctx.State.GetZoneOf(Card);
         // A card in no zone observes nothing.
         if (zone == Zone.None) return;

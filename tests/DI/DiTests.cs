@@ -71,7 +71,12 @@ namespace Tests.DI
         [Inject] public Service Service;
         public bool Ran;
         protected override void Install() { Bind<Service>(); Bind<Tracked>(); }
-        protected override UniTask OnInitializedAsync(CancellationToken ct) { Ran = true; return UniTask.CompletedTask; }
+        protected override UniTask OnInitializedAsync(CancellationToken ct) { Ran = true; ct.ThrowIfCancellationRequested(); return UniTask.CompletedTask; }
+    }
+
+    public class SlowMonoInstaller : TestMonoInstaller
+    {
+        protected override void Install() { base.Install(); Bind<Slow>(); }
     }
 
     [Collection("Engine")]
@@ -157,12 +162,16 @@ namespace Tests.DI
             Assert.False(sub.Initialized);
 
             var rootInstaller = new TestInstaller(i => i.Bind<Service>());
-            var scene = new TestInstaller(i => { i.AddFallback(rootInstaller); i.Bind<Consumer>(); });
+            var made = 0;
+            var scene = new TestInstaller(i => { i.AddFallback(rootInstaller); i.Bind<Consumer>(); i.Bind<Tracked>().FromMethod(() => { made++; return new Tracked(); }, true); });
             UniTask sceneInit = scene.InitializeAsync();
             Engine.Run(0.1f);
             Assert.False(scene.Initialized);
+            // A second call while the first waits for its fallback builds no second container.
+            Assert.Contains("Double installer initialization", Log(() => Engine.Wait(scene.InitializeAsync())));
             Engine.Wait(rootInstaller.InitializeAsync());
             Engine.Wait(sceneInit);
+            Assert.Equal(1, made);
             Assert.Same(rootInstaller.DependencyContainer.Get<Service>(), scene.DependencyContainer.Get<Consumer>().Service);
 
             // Two fallbacks offering one type: the first keeps it.
@@ -256,6 +265,17 @@ namespace Tests.DI
             UnityEngine.Object.Destroy(installer.gameObject);
             Engine.Frame();
             Assert.True(tracked.Disposed);
+
+            // Destroyed while its container is still being built: the cancellation is quiet.
+            var slow = Engine.Create<SlowMonoInstaller>("Slow");
+            typeof(MonoInstaller).GetField("_initializeOnStart", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(slow, true);
+            string log = Log(() =>
+            {
+                Engine.Frame();
+                UnityEngine.Object.Destroy(slow.gameObject);
+                Assert.True(Engine.RunUntil(() => slow.Ran, 10));
+            });
+            Assert.DoesNotContain("initialization failed", log);
         }
     }
 }

@@ -153,12 +153,14 @@ namespace Tests.Domain
             Start("level_3", false, "purify");
             Begin();
             Mana(10);
-            var front = State.AllyGrid.AllTiles().Where(t => t.Q == Hero.State.BoardHex.Q).OrderBy(t => HexGrid.AxialToOffset(t).y).Last();
-            var rufus = Give("rufus");
-            Assert.True(Levels.PlayCard(rufus, front));
+            // The lowest row of a column is its exposed tile: the first Rufus shields the one behind it.
+            var q = State.AllyGrid.AllTiles().First(t => t.Q != Hero.State.BoardHex.Q).Q;
+            var column = State.AllyGrid.AllTiles().Where(t => t.Q == q).OrderBy(t => HexGrid.AxialToOffset(t).y).ToList();
+            var (rufus, behind) = (Give("rufus"), Give("rufus"));
+            Assert.True(Levels.PlayCard(behind, column[1]) && Levels.PlayCard(rufus, column[0]));
             var scheduler = Get<ScheduledCommandService>();
             ScheduledCommandService.Entry hit = null, cancelled = null;
-            scheduler.OnScheduled.Where(e => e.Command is CardDamageCommand d && d.Source == Boss).Subscribe(e => hit = e);
+            scheduler.OnScheduled.Where(e => e.Command is CardDamageCommand d && d.Source == Boss && d.Target != Hero).Subscribe(e => hit = e);
             scheduler.OnCancelled.Subscribe(e => cancelled = e);
             Assert.True(Engine.RunUntil(() => hit != null));
             Assert.Same(rufus, hit.Target);
@@ -166,6 +168,24 @@ namespace Tests.Domain
             Engine.Run(1f);
             Assert.Same(hit, cancelled);
             Assert.Equal(0, rufus.State.Damages);
+        }
+
+        [Fact]
+        public void ADeadCardObservesFromTheGraveyard()
+        {
+            Boot(Card("t_ghost", "'Type':'Character','BaseHealth':1,'Abilities':[{'$type':'LostFaces.ReactiveAbility, Game','Trigger':'OnSpellCast','ObserverZone':'Graveyard'," +
+                "'Effect':{'$type':'DamageCardEffect, Game','amount':{'$type':'LostFaces.ConstantIntProvider, Game','value':7},'TargetPool':{'$type':'LostFaces.BossPool, Game'}}}]"));
+            Start("level_1", false, "purify");
+            Begin();
+            Quiet();
+            Mana(10);
+            var ghost = Give("t_ghost");
+            Assert.True(Levels.PlayCard(ghost, FreeAllyTile));
+            Do(new CardKillCommand(ghost), new ResolveDeathsCommand());
+            Assert.Contains(ghost, State.Graveyard);
+            Assert.True(Levels.PlayCard(Give("purify")));
+            Engine.Run(1f);
+            Assert.Equal(7, Boss.State.DamagesTaken);
         }
 
         [Fact]

@@ -48,6 +48,8 @@ namespace Norvatia.DI.Installers
             // Created only when initialization runs on Start, so OnDestroy checks it with the
             // null-conditional operator.
             _cts = new CancellationTokenSource();
+            // Taken now, since OnDestroy disposes the source and its Token can no longer be read.
+            CancellationToken ct = _cts.Token;
 
             try
             {
@@ -59,7 +61,7 @@ namespace Norvatia.DI.Installers
 
                 // Only this step receives the token, so cancellation from OnDestroy reaches
                 // subclass code but not the two awaits above.
-                await OnInitializedAsync(_cts.Token);
+                await OnInitializedAsync(ct);
             }
             catch (OperationCanceledException)
             {

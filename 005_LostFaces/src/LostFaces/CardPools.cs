@@ -133,7 +133,7 @@ namespace LostFaces
                     Vector2Int existingOffset = HexGrid.AxialToOffset(existing.State.BoardHex);
                     int existingRow = existingOffset.y;
                     // Ties keep the first card found, so on equal rows board order decides.
-                    if (existingRow >= row) continue;
+                    if (existingRow <= row) continue;
                 }
 
                 frontBySlot[col] = card;

@@ -25,6 +25,7 @@ namespace Norvatia.DI.Implementation.Services
 
         private InstallSettings _installSettings;
         private bool _collectingInstallSettings;
+        private bool _initializing;
         private DependencyContainer _dependencyContainer;
         private bool _disposed;
 
@@ -80,12 +81,14 @@ namespace Norvatia.DI.Implementation.Services
         public async UniTask InitializeAsync()
         {
             // Also rejects calls made from inside the collect callback, which would recurse into
-            // it.
-            if (Initialized || _collectingInstallSettings)
+            // it, and calls made while an earlier one is still building the container.
+            if (Initialized || _collectingInstallSettings || _initializing)
             {
                 Logger.LogError("Double installer initialization, skipping");
                 return;
             }
+
+            _initializing = true;
 
             InstallSettings installSettings = GetInstallSettings();
 
