@@ -18,7 +18,7 @@ public class FlexibleScrollRect : ScrollRect
     protected override void Awake()
     {
         base.Awake();
-        Slider = GetComponentInChildren<Slider>();    
+        if (Slider == null) Slider = GetComponentInChildren<Slider>();    
     }
 
     /// <summary>

@@ -49,6 +49,7 @@ public class InputBlocker : MonoBehaviour, IPointerEnterHandler, IPointerExitHan
     {
         if (_blocking)
         {
+            _blocking = false;
             UnBlock();
         }
     }

@@ -86,11 +86,11 @@ public class Popup : MonoBehaviour
                 break;
             case OpeningType.SideSlide:
                 scaledRoot.DOAnchorPosX(0, AppearingDuration)
-                    .From(scaledRoot.position + new Vector3(scaledRoot.rect.width * SideFactor, 0)).SetUpdate(true);
+                    .From(new Vector2(scaledRoot.rect.width * SideFactor, 0)).SetUpdate(true);
                 break;
             case OpeningType.BottomSlide:
                 scaledRoot.DOAnchorPosY(0, AppearingDuration)
-                    .From(scaledRoot.position + new Vector3(0, scaledRoot.rect.height * SideFactor))
+                    .From(new Vector2(0, scaledRoot.rect.height * SideFactor))
                     .SetUpdate(true);
                 break;
             case OpeningType.Pop:
@@ -146,7 +146,7 @@ public class Popup : MonoBehaviour
                 scaledRoot.transform.DOScaleX(.01f, DisappearingDuration).SetUpdate(true);
                 break;
             case OpeningType.SideSlide:
-                scaledRoot.DOAnchorPosX(scaledRoot.position.x + scaledRoot.rect.width * SideFactor, DisappearingDuration)
+                scaledRoot.DOAnchorPosX(scaledRoot.rect.width * SideFactor, DisappearingDuration)
                     .SetUpdate(true).OnComplete(() => scaledRoot.anchoredPosition = new Vector2(0, 0));
                 break;
             case OpeningType.BottomSlide:

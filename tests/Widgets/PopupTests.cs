@@ -44,11 +44,15 @@ public class PopupTests
             group.alpha < 1 ? "alpha" : null, scaledRoot.localScale.x < 1 ? "scale.x" : null, scaledRoot.localScale.y < 1 ? "scale.y" : null,
             scaledRoot.anchoredPosition.x != 0 ? "pos.x" : null, scaledRoot.anchoredPosition.y != 0 ? "pos.y" : null,
         }.FindAll(s => s != null));
+        // On a screen-space canvas the pop-up sits at the screen's centre; a slide stays within its own size of rest.
+        popup.transform.position = new Vector3(960, 540);
+        void Near() => Assert.InRange(scaledRoot.anchoredPosition.magnitude, 0, 200);
 
         popup.Open();
         Engine.Frame();
         Assert.True(popup.IsOpen && Popup.IsAnyPopupOpened && root.activeSelf && darkBG.activeSelf);
         Assert.Equal(animated, Moving());
+        Near();
         Engine.Run(0.5f);
         Assert.Equal("", Moving());
 
@@ -56,6 +60,7 @@ public class PopupTests
         Assert.False(popup.IsOpen || Popup.IsAnyPopupOpened);
         // Reopened while still closing, it ends fully shown again.
         Engine.Run(0.1f);
+        Near();
         popup.Open();
         Engine.Run(0.5f);
         Assert.Equal("", Moving());

@@ -29,6 +29,11 @@ public class SmallWidgetTests
         Assert.True(InputBlocker.BlockInput);
         b.gameObject.SetActive(false);
         Assert.False(InputBlocker.BlockInput);
+        // Enabled and disabled again without the pointer, it gives nothing back a second time.
+        b.gameObject.SetActive(true);
+        b.gameObject.SetActive(false);
+        Pointer.Enter(a.gameObject);
+        Assert.True(InputBlocker.BlockInput);
     }
 
     [Fact]
@@ -73,6 +78,15 @@ public class SmallWidgetTests
 
         byScroll.Reset(0.2f);
         Assert.Equal((0.2f, 0.2f), (byScroll.Slider.value, byScroll.verticalNormalizedPosition));
+
+        // A slider assigned in the inspector outside the scroll rect is the one it keeps.
+        var go = new GameObject("scroll");
+        go.SetActive(false);
+        var scroll = go.AddComponent<FlexibleScrollRect>();
+        scroll.Slider = byScroll.Slider;
+        go.SetActive(true);
+        scroll.Reset(0.4f);
+        Assert.Equal(0.4f, byScroll.Slider.value);
     }
 
     [Fact]
