@@ -63,6 +63,7 @@ public partial class CustomButton : MonoBehaviour, IDisposable,
 
     bool _isPointerOver;
     bool _isPointerDown;
+    bool _wasPressed;
     bool _disposed;
     bool _enabled = true;
 
@@ -248,7 +249,7 @@ public partial class CustomButton : MonoBehaviour, IDisposable,
         // A click is raised only when the release happens over the collider.
         if (isOver)
         {
-            if (isPressed && !_isPointerDown)
+            if (isPressed && !_isPointerDown && !_wasPressed)
             {
                 _isPointerDown = true;
                 HandlePointerDown();
@@ -260,6 +261,8 @@ public partial class CustomButton : MonoBehaviour, IDisposable,
                 HandlePointerClick();
             }
         }
+
+        _wasPressed = isPressed;
     }
 
     public void OnPointerClick(UnityEngine.EventSystems.PointerEventData eventData)

@@ -36,4 +36,9 @@ public class PulsatingIndicator : MonoBehaviour
             _loop.Pause();
         }
     }
+
+    private void OnDestroy()
+    {
+        _loop.Kill();
+    }
 }

@@ -25,7 +25,7 @@ public class SafeAreasController : MonoBehaviour
 
     public static SafeAreasController Instance { get; private set; }
     public List<SafeArea> SafeAreas => m_safeAreas;
-    public bool IsDesktop => IsBigScreen();
+    public bool IsDesktop => Screen.dpi > 0 ? IsBigScreen() : m_isDesktop;
     public Rect SafeArea => Screen.safeArea;
 
     void Awake()
