@@ -139,6 +139,7 @@ public class CardView : MonoBehaviour
     private Tween channelFlashTween;
     private Tween chargeFlashTween;
     private Tween shineTween;
+    private Tween disappearTween;
     private bool _wasChanneling;
     private bool _wasCharging;
     
@@ -346,6 +347,8 @@ public class CardView : MonoBehaviour
         abilityFXTween = null;
         channelFlashTween?.Kill(); channelFlashTween = null; _wasChanneling = false;
         chargeFlashTween?.Kill(); chargeFlashTween = null; _wasCharging = false;
+        shineTween?.Kill(); shineTween = null;
+        disappearTween?.Kill(); disappearTween = null;
 
         // Tweens on both the renderer and its material are killed without completing, so no stale
         // OnComplete (such as NotifyDisappeared) runs after the reset.
@@ -714,6 +717,7 @@ public class CardView : MonoBehaviour
         seq.Join(transform.DOScale(Vector3.zero, animationsConfig.dyingDuration).SetEase(Ease.InQuad));
         seq.Join(quadRenderer.material.DOFade(0f, animationsConfig.dyingDuration));
         seq.OnComplete(() => NotifyDisappeared());
+        disappearTween = seq;
     }
 
     public void SpellDisappearAnimation()
@@ -745,7 +749,7 @@ public class CardView : MonoBehaviour
 
         // The callback waits for the longer of the fade and the spark linger, so Disappeared fires
         // only after both have finished.
-        DOVirtual.DelayedCall(Mathf.Max(duration, animationsConfig.spellDisappearSparkLinger), () => NotifyDisappeared());
+        disappearTween = DOVirtual.DelayedCall(Mathf.Max(duration, animationsConfig.spellDisappearSparkLinger), () => NotifyDisappeared());
     }
 
     /// <summary>

@@ -179,6 +179,10 @@ public class UiEventHandlingService : IDisposable
 
     void TrackCorruptionProjectile(ScheduledCommandService.Entry entry, ModifyCorruptionCommand corruption)
     {
+        // With no source, the change has no projectile and lands without one.
+        if (corruption.Source == null)
+            return;
+
         CardInstance bodyCard = !corruption.Source.IsEnemySide() && corruption.Source.Definition.Type == CardType.Spell
             ? _levelState.PlayerCard
             : corruption.Source;

@@ -33,7 +33,7 @@ public class LevelTests
     static T Root<T>() where T : class => Object.FindFirstObjectByType<BootstrapInstaller>().DependencyContainer.Get<T>();
 
     // The "Level" scene's container, built by SceneFlowService from LevelSceneInstaller (root bindings fall back).
-    static T Level<T>() where T : class =>
+    internal static T Level<T>() where T : class =>
         ((Dictionary<string, Installer>)typeof(SceneFlowService).GetField("_activeInstallers", Private)
             .GetValue(Root<SceneFlowService>()))["Level"].DependencyContainer.Get<T>();
 
@@ -42,7 +42,7 @@ public class LevelTests
     static void Exec(IGameCommand cmd) => Root<CommandExecutor>().EnqueueCommand(cmd);
 
     // A level started as the deck-select popup starts it; the goal acknowledged, every offered card replaced.
-    static void Begin(string levelId, System.Action setup = null)
+    internal static void Begin(string levelId, System.Action setup = null)
     {
         Boot(setup);
         Root<GameTransitions>().StartLevelAsync(Root<LevelCatalog>().GetLevelById(levelId)).Forget();
