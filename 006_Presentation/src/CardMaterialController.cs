@@ -53,12 +53,15 @@ public sealed class CardMaterialController
     public void Apply(Material template)
     {
         Material previous = _quad.sharedMaterial;
-        // Each Apply makes a fresh instance; the one replaced is destroyed unless it is the shared
-        // base material.
+        // Each Apply makes a fresh instance; the one replaced, and the saved pre-effect ones dropped
+        // below, are destroyed unless it is the shared base material.
         _quad.material = new Material(template) { mainTexture = _renderTexture };
-        if (previous != null && previous != _base)
+        foreach (Material replaced in new[] { previous, _preFreeze, _preChannel, _preCharge, _preShine })
         {
-            Object.Destroy(previous);
+            if (replaced != null && replaced != _base)
+            {
+                Object.Destroy(replaced);
+            }
         }
 
         // Apply ends all temporary effects without restoring, since the saved materials would be
@@ -218,9 +221,11 @@ public sealed class CardMaterialController
 
             IsShining = true;
             _preShine = _quad.material;
-            // Unlike the other effects, a new shine instance is made on each start, while _shine
-            // still holds the earlier one.
-            _shine = new Material(_shineTemplate) { mainTexture = _renderTexture };
+            // Like the other effects, the shine instance is made once and reused across starts.
+            if (_shine == null)
+            {
+                _shine = new Material(_shineTemplate) { mainTexture = _renderTexture };
+            }
             _quad.material = _shine;
             _requestRender();
         }

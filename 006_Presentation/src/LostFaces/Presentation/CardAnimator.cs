@@ -74,9 +74,9 @@ namespace LostFaces.Presentation
 
     public void Buff()
     {
-      // Kill leaves any scale tween where it stopped, so a buff that interrupts another scale
-      // tween punches from that scale.
-      _visualRoot.DOKill();
+      // Complete, rather than kill, snaps any running scale tween to its end first, so a buff that
+      // interrupts it punches from that end scale and does not leave the card mis-scaled.
+      _visualRoot.DOComplete();
       _visualRoot.DOPunchScale(Vector3.one * _config.buffScaleAmount, _config.buffAnimationDuration, 0, 0f);
     }
 

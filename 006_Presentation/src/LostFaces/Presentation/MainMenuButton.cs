@@ -28,7 +28,9 @@ namespace LostFaces.Presentation
         private void OnHover()
         {
             // From restarts each caret at its outer offset, so a hover during the exit tween jumps
-            // back out before sliding in.
+            // back out before sliding in; the exit tween is killed so it cannot finish last.
+            leftCaret.DOKill();
+            rightCaret.DOKill();
             leftCaret.DOAnchorPosX(0, inDuration).From(new Vector2(-distance, 0)).SetEase(Ease.OutQuad);
             rightCaret.DOAnchorPosX(0, inDuration).From(new Vector2(distance, 0)).SetEase(Ease.OutQuad);
         }
@@ -36,7 +38,9 @@ namespace LostFaces.Presentation
         private void OnUnHover()
         {
             // Leaves the carets at the same offsets OnHover starts from, so the two tweens mirror
-            // each other.
+            // each other; the enter tween is killed so it cannot finish last.
+            leftCaret.DOKill();
+            rightCaret.DOKill();
             leftCaret.DOAnchorPosX(-distance, outDuration).SetEase(Ease.OutQuad);
             rightCaret.DOAnchorPosX(distance, outDuration).SetEase(Ease.OutQuad);
         }
