@@ -1,5 +1,5 @@
-// Stands in for Unity UI (UnityEngine.UI): Graphic, Image, RawImage, Slider, ScrollRect, CanvasScaler, mesh
-// effects. Plain state (colour, sprite, fill, material, values); no layout, mesh or rendering.
+// Stands in for Unity UI (UnityEngine.UI): Graphic, Image, RawImage, Slider, ScrollRect, CanvasScaler,
+// GraphicRaycaster, mesh effects. Plain state (colour, sprite, fill, material, values); no layout, mesh or rendering.
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
@@ -61,6 +61,8 @@ namespace UnityEngine.UI
         public Vector2 referenceResolution { get; set; } = new(800, 600);
         public float matchWidthOrHeight { get; set; }
     }
+
+    public class GraphicRaycaster : UIBehaviour { }
 
     public abstract class BaseMeshEffect : UIBehaviour
     {

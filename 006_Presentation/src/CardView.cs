@@ -480,8 +480,13 @@ public class CardView : MonoBehaviour
         if (CardInstance == null) return;
 
         // Resets first, then rebinds the same instance, so the face and token show the transformed
-        // data before the ability punch plays.
+        // data before the ability punch plays; the card keeps its zone, drag rule and board token.
+        Zone zone = CurrentZone;
+        bool draggable = IsDraggable, onBoard = _onBoard;
         ResetView();
+        CurrentZone = zone;
+        IsDraggable = draggable;
+        SetBoardToken(onBoard);
         cardFace.Bind(CardInstance);
         RefreshToken();
         _renderer.RequestRender();

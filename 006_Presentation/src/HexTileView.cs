@@ -84,9 +84,10 @@ public sealed class HexTileView : MonoBehaviour
 
     private void RefreshPulse()
     {
-        // A pulse runs only while no interaction highlight is shown. The early return keeps an
-        // existing looping tween from being restarted or killed twice.
-        var shouldPulse = _pulseOn && _highlightState == HighlightState.None;
+        // A pulse runs only while no interaction highlight is shown, and never without a highlight
+        // renderer. The early return keeps an existing looping tween from being restarted or killed
+        // twice.
+        var shouldPulse = _pulseOn && _highlightState == HighlightState.None && highlightRenderer != null;
         if (shouldPulse == (_pulse != null))
         {
             return;

@@ -28,6 +28,8 @@ public class ScreenFader : MonoBehaviour
         // Portrait reference size with an even width and height match.
         scaler.referenceResolution = new Vector2(1080f, 1920f);
         scaler.matchWidthOrHeight = 0.5f;
+        // The raycaster lets the fade image below take raycasts, so the overlay can block input.
+        gameObject.AddComponent<GraphicRaycaster>();
 
         var fadeObject = new GameObject(
             "FadeImage",
@@ -44,9 +46,9 @@ public class ScreenFader : MonoBehaviour
 
         _image = fadeObject.GetComponent<Image>();
         _image.color = Color.black;
-        // The image itself never takes raycasts; input blocking is done only through the
-        // CanvasGroup.
-        _image.raycastTarget = false;
+        // The image takes raycasts, and the CanvasGroup's blocksRaycasts decides whether it
+        // blocks input.
+        _image.raycastTarget = true;
         _image.enabled = false;
 
         _group = fadeObject.GetComponent<CanvasGroup>();

@@ -462,4 +462,48 @@ public class LevelTests
         Assert.False(Engine.RunUntil(() => Glows(View(storm)), 1));
         Assert.True(Engine.RunUntil(() => Glows(View(storm)), 3));
     }
+
+    static T Field<T>(object o, string name) => (T)o.GetType().GetField(name, Private).GetValue(o);
+
+    [Fact]
+    public void ATransformedBoardCardStaysOnTheBoardAndTwoQuickShakesLeaveTheCameraAtRest()
+    {
+        Begin("level_1");
+        var boss = View(State.EnemyCard);
+        Exec(new CardTransformCommand(State.EnemyCard, new CardInstance(State.EnemyCard.Definition)));
+        Engine.Run(1);
+        Assert.Equal(Zone.Board, boss.CurrentZone);
+        Assert.False(boss.IsDraggable);
+        Assert.True(Field<Collider2D>(boss, "boardCol").enabled);
+        Assert.False(Field<Collider2D>(boss, "col").enabled);
+
+        var camera = Camera.main.transform;
+        var rest = camera.localPosition;
+        Level<ScreenShakeService>().MediumShake();
+        Engine.Run(0.1f);
+        Level<ScreenShakeService>().MediumShake();
+        Engine.Run(1);
+        Assert.Equal(rest, camera.localPosition);
+    }
+
+    [Fact]
+    public void ALaneThatPausesAllGoesOnWhenResumedAndATileWithoutHighlightCanBeSetPulsing()
+    {
+        Engine.Reset();
+        var lanes = new LaneAnimator();
+        var ran = new List<int>();
+        lanes.Dispatch("lane", () => { ran.Add(1); lanes.PauseAll(); });
+        lanes.Dispatch("lane", () => ran.Add(2));
+        lanes.ResumeAll();
+        Assert.Equal(new[] { 1, 2 }, ran);
+        lanes.Dispatch("other", () => lanes.PauseAll());
+        lanes.ResumeAll();
+        Assert.False(lanes.IsBusy);
+
+        // A tile whose optional highlight renderer is left out.
+        var tile = Engine.Create<HexTileView>();
+        typeof(HexTileView).GetField("highlightRenderer", Private).SetValue(tile, null);
+        tile.SetPulsing(true);
+        Engine.Run(1);
+    }
 }

@@ -56,9 +56,12 @@ namespace LostFaces.Presentation
 
     private void Advance(object laneKey, Lane lane)
     {
-      // While paused, entries stay queued and the lane keeps its Active flag; ResumeAll restarts
-      // them.
-      if (_paused) return;
+      // While paused, entries stay queued and the lane goes idle; ResumeAll restarts it.
+      if (_paused)
+      {
+        lane.Active = false;
+        return;
+      }
 
       // An empty lane is removed, so a later Dispatch on the same key builds a fresh one.
       if (lane.Pending.Count == 0)
@@ -107,12 +110,12 @@ namespace LostFaces.Presentation
         if (!_lanes.TryGetValue(key, out Lane lane)) continue;
 
         // A lane paused mid-delay resumes its timer. A lane stopped by the pause between entries
-        // is advanced directly.
+        // is advanced directly, which also drops it when nothing is left queued.
         if (lane.Timer != null)
         {
           lane.Timer.Play();
         }
-        else if (!lane.Active && lane.Pending.Count > 0)
+        else if (!lane.Active)
         {
           Advance(key, lane);
         }
