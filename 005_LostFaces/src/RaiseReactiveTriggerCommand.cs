@@ -20,11 +20,11 @@ public class RaiseCardReactiveTriggerCommand : IGameCommand
 
     public void Execute(CommandContext ctx)
     {
-        // A card never reacts to its own action, and dead cards observe only from the graveyard.
-        if (Card == null || ReferenceEquals(Card, Actor) || (Card.IsDead && ctx.State.GetZoneOf(Card) != Zone.Graveyard)) return;
+        // A card never reacts to its own action.
+        if (Card == null || ReferenceEquals(Card, Actor)) return;
         var zone = ctx.State.GetZoneOf(Card);
-        // A card in no zone observes nothing.
-        if (zone == Zone.None) return;
+        // A card in no zone observes nothing, and dead cards observe only from the graveyard.
+        if (zone == Zone.None || (Card.IsDead && zone != Zone.Graveyard)) return;
 
         var abilities = Card.AllAbilities.OfType<ReactiveAbility>()
             .Where(a => a.Trigger == Kind && a.ObserverZone == zone && a.MatchesActor(Actor))
